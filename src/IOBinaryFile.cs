@@ -1,0 +1,224 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+namespace IOSystem
+{
+	public partial class IOBinaryFile : IDisposable
+	{
+		internal unsafe void* MyHandle;
+
+		internal string MyPath;
+
+		internal long MySize;
+
+		internal bool MyUseCreate;
+
+		public unsafe bool HasOpen
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return (nint)MyHandle != 0;
+			}
+		}
+
+		public long Size
+		{
+			get
+			{
+				return MySize;
+			}
+		}
+
+		public string Path
+		{
+			get
+			{
+				return MyPath;
+			}
+		}
+
+		public IOBinaryFile()
+		{
+		}
+
+		private void DisposeManaged()
+		{
+			ReleaseFile();
+		}
+
+		private unsafe void ReleaseFile()
+		{
+			// A file made by Create is always deleted here rather than only closed. Once Create
+			// has run, MyUseCreate is never set back to false.
+			if (MyUseCreate)
+			{
+				Delete();
+				return;
+			}
+			void* arg_2C_0 = MyHandle;
+			if (arg_2C_0 != null)
+			{
+				Module1.CloseHandle(arg_2C_0);
+				MyHandle = (void*)0;
+				MySize = 0L;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Create(string FilePath, long Size)
+		{
+			// Any handle still open is closed without deleting its file, even if that file was
+			// made by an earlier Create.
+			void* arg_2C_0 = MyHandle;
+			if (arg_2C_0 != null)
+			{
+				Module1.CloseHandle(arg_2C_0);
+				MyHandle = (void*)0;
+				MySize = 0L;
+			}
+			MyUseCreate = true;
+			MyPath = string.Empty;
+			bool result;
+			if (FilePath != null && !(FilePath == string.Empty))
+			{
+				string extendedPath = IOFile.GetExtendedPath(FilePath);
+				MyPath = extendedPath;
+				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
+				// CREATE_ALWAYS truncates any existing file at this path. Share mode 3 lets other
+				// handles read and write while this handle is open.
+				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, 0);
+				Marshal.FreeHGlobal(arg_69_0);
+				// CreateFileW signals failure with INVALID_HANDLE_VALUE (-1), not null. In that
+				// case MyHandle stays null, but MyPath already holds the new path.
+				if ((nint)value == (nint)(-1))
+				{
+					return false;
+				}
+				MyHandle = value;
+				MySize = Size;
+				// Extending the file is done by moving the file pointer to Size and then cutting
+				// the file there with SetEndOfFile, so the order matters. If SetPosition fails,
+				// the handle stays open and the file is kept.
+				if (!SetPosition(Size))
+				{
+					return false;
+				}
+				if (Module1.SetEndOfFile(value) == 0)
+				{
+					// A file that cannot be sized is closed and removed, so a failed Create leaves
+					// no partial file on disk.
+					Delete();
+					return false;
+				}
+				return true;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Create(string FilePath)
+		{
+			void* arg_2C_0 = MyHandle;
+			if (arg_2C_0 != null)
+			{
+				Module1.CloseHandle(arg_2C_0);
+				MyHandle = (void*)0;
+				MySize = 0L;
+			}
+			MyUseCreate = true;
+			MyPath = string.Empty;
+			bool result;
+			if (FilePath != null && !(FilePath == string.Empty))
+			{
+				string extendedPath = IOFile.GetExtendedPath(FilePath);
+				MyPath = extendedPath;
+				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
+				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, 0);
+				Marshal.FreeHGlobal(arg_69_0);
+				if ((nint)value == (nint)(-1))
+				{
+					return false;
+				}
+				MyHandle = value;
+				MySize = 0L;
+				return true;
+			}
+			else
+			{
+				result = false;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool FlushBuffer()
+		{
+			void* arg_0C_0 = MyHandle;
+			return arg_0C_0 != null && Module1.FlushFileBuffers(arg_0C_0) != 0;
+		}
+
+		public unsafe void Close()
+		{
+			void* arg_53_0 = MyHandle;
+			if (arg_53_0 != null)
+			{
+				Module1.CloseHandle(arg_53_0);
+				MyHandle = (void*)0;
+				MySize = 0L;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Delete()
+		{
+			void* arg_0C_0 = MyHandle;
+			bool result;
+			// With no open handle there is nothing to delete, so this returns false even if a file
+			// exists at MyPath.
+			if (arg_0C_0 == null)
+			{
+				result = false;
+			}
+			else
+			{
+				Module1.CloseHandle(arg_0C_0);
+				MyHandle = (void*)0;
+				MySize = 0L;
+				IntPtr intPtr = Marshal.StringToHGlobalUni(MyPath);
+				if (Module1.DeleteFileW((char*)intPtr.ToPointer()) != 0)
+				{
+					Marshal.FreeHGlobal(intPtr);
+					result = true;
+				}
+				else
+				{
+					Marshal.FreeHGlobal(intPtr);
+					result = false;
+				}
+			}
+			return result;
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				ReleaseFile();
+				return;
+			}
+			ReleaseFile();
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace IOSystem
+{
+	/// <summary>
+	/// Holds a file handle with the position, size and last error that are tracked for it; Close
+	/// resets all three.
+	/// </summary>
+	public class IOFileProtectedHandle : IDisposable
+	{
+		internal unsafe void* MyHandle;
+
+		internal ulong MyPosition;
+
+		internal ulong MySize;
+
+		internal string MyFilePath;
+
+		internal IOFileProtectedError MyError;
+
+		public unsafe bool HasHandle
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				int result;
+				if (MyHandle != null)
+				{
+					result = 1;
+				}
+				else
+				{
+					int num = 0;
+					result = num;
+				}
+				return result != 0;
+			}
+		}
+
+		public unsafe IntPtr Handle
+		{
+			get
+			{
+				IntPtr result = new IntPtr(MyHandle);
+				return result;
+			}
+		}
+
+		public string FilePath
+		{
+			get
+			{
+				return MyFilePath;
+			}
+		}
+
+		public ulong Position
+		{
+			get
+			{
+				return MyPosition;
+			}
+		}
+
+		public ulong Size
+		{
+			get
+			{
+				return MySize;
+			}
+		}
+
+		public IOFileProtectedError Error
+		{
+			get
+			{
+				return MyError;
+			}
+		}
+
+		public IOFileProtectedHandle(string FilePath)
+		{
+			MyFilePath = FilePath;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Close()
+		{
+			if (MyHandle == null)
+			{
+				return false;
+			}
+			// The result of CloseHandle is ignored, and the state resets anyway, so Close returns
+			// true whenever a handle was there.
+			IOSystem.FileSystem.CloseHandle(MyHandle);
+			MyHandle = null;
+			MyPosition = 0uL;
+			MySize = 0uL;
+			MyError = IOFileProtectedError.Nothing;
+			return true;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool Delete()
+		{
+			// The file is deleted only when an open handle was closed first; with no handle,
+			// Delete returns false and deletes nothing.
+			if (!Close())
+			{
+				return false;
+			}
+			return IOFile.Delete(MyFilePath);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool FlushBuffer()
+		{
+			if (MyHandle == null)
+			{
+				return false;
+			}
+			int result;
+			// Returns true only when FlushFileBuffers succeeds; with no handle it returns false
+			// without a call.
+			if (IOSystem.FileSystem.FlushFileBuffers(MyHandle) != 0)
+			{
+				int num = 1;
+				result = num;
+			}
+			else
+			{
+				int num = 0;
+				result = num;
+			}
+			return result != 0;
+		}
+
+		[HandleProcessCorruptedStateExceptions]
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		{
+			if (t)
+			{
+				Close();
+				return;
+			}
+			Close();
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

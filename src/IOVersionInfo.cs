@@ -1,0 +1,104 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace IOSystem
+{
+    /// <summary>
+    /// Holds static fields for the running Windows version. All values stay at 0, false or null
+    /// until they are set, and HasVersion reports whether that has happened.
+    /// </summary>
+    public class IOVersionInfo
+    {
+        private static bool MyHasVersion = false;
+        private static bool MyHas64BitWindows = false;
+        private static uint MyMajorVersion = 0;
+        private static uint MyMinorVersion = 0;
+        private static uint MyBuildNumber = 0;
+        private static uint MyPlatformId = 0;
+        private static string MyCSDVersion = null;
+        private static ushort MyServicePackMajor = 0;
+        private static ushort MyServicePackMinor = 0;
+        private static ushort MySuiteMask = 0;
+        private static byte MyProductType = 0;
+        private static IOVersionWindow MyWindowVersion = 0;
+
+        public static bool HasVersion
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get { return MyHasVersion; }
+        }
+
+        public static bool Has64BitWindows
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get { return MyHas64BitWindows; }
+        }
+
+        public static IOVersionWindow WindowVersion
+        {
+            get { return MyWindowVersion; }
+        }
+
+        public static uint MajorVersion
+        {
+            get { return MyMajorVersion; }
+        }
+
+        public static uint MinorVersion
+        {
+            get { return MyMinorVersion; }
+        }
+
+        public static uint BuildNumber
+        {
+            get { return MyBuildNumber; }
+        }
+
+        public static uint PlatformId
+        {
+            get { return MyPlatformId; }
+        }
+
+        public static string CSDVersion
+        {
+            get { return MyCSDVersion; }
+        }
+
+        public static ushort ServicePackMajor
+        {
+            get { return MyServicePackMajor; }
+        }
+
+        public static ushort ServicePackMinor
+        {
+            get { return MyServicePackMinor; }
+        }
+
+        public static IOVersionSuite SuiteMask
+        {
+            get { return (IOVersionSuite)MySuiteMask; }
+        }
+
+        public static IOVersionProduct ProductType
+        {
+            get { return (IOVersionProduct)MyProductType; }
+        }
+
+        /// <summary>
+        /// Despite its name, this is an "at least" test: a newer WindowVersion is true even with a
+        /// lower service pack. For example, asking for version X with service pack 2 is true on a
+        /// later version, and false on X with service pack 1.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool IsEqual(IOVersionWindow Type, int ServicePack)
+        {
+            if (MyWindowVersion < Type) { return false; }
+            if (MyWindowVersion > Type) { return true; }
+            // The version alone is compared first. The service pack decides only when the versions
+            // are equal.
+            if (MyWindowVersion == Type && MyServicePackMajor < ServicePack) { return false; }
+
+            return true;
+        }
+    }
+}
