@@ -82,12 +82,12 @@ namespace IOSystem
 			bool result;
 			if (FilePath != null && !(FilePath == string.Empty))
 			{
-				string extendedPath = IOFile.GetExtendedPath(FilePath);
+				string extendedPath = IODirectory.GetExtendedPath(FilePath);
 				MyPath = extendedPath;
 				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
 				// CREATE_ALWAYS truncates any existing file at this path. Share mode 3 lets other
 				// handles read and write while this handle is open.
-				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, 0);
+				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
 				Marshal.FreeHGlobal(arg_69_0);
 				// CreateFileW signals failure with INVALID_HANDLE_VALUE (-1), not null. In that
 				// case MyHandle stays null, but MyPath already holds the new path.
@@ -135,10 +135,10 @@ namespace IOSystem
 			bool result;
 			if (FilePath != null && !(FilePath == string.Empty))
 			{
-				string extendedPath = IOFile.GetExtendedPath(FilePath);
+				string extendedPath = IODirectory.GetExtendedPath(FilePath);
 				MyPath = extendedPath;
 				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
-				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, 0);
+				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
 				Marshal.FreeHGlobal(arg_69_0);
 				if ((nint)value == (nint)(-1))
 				{
@@ -153,6 +153,16 @@ namespace IOSystem
 				result = false;
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Moves the file pointer to Position bytes from the start of the file.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool SetPosition(long Position)
+		{
+			void* arg_0C_0 = MyHandle;
+			return arg_0C_0 != null && Module1.SetFilePointerEx(arg_0C_0, Position, null, 0u) != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -1946,6 +1946,30 @@ namespace IOSystem
             return new double[0];
         }
 
+        /// <summary>
+        /// <para>現在のメモリーポジションからByteSizeバイトをMemory + Offsetへ写す、
+        ///       読み込みポジションはByteSize進む</para>
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual unsafe bool GetMemory(IntPtr Memory, long Offset, long ByteSize)
+        {
+            if (MyHasError || pMem == null)
+            {
+                return false;
+            }
+            long Cursor = MyPosition;
+            long Next = Cursor + ByteSize;
+            if (ByteSize < 0 || Next > MySize)
+            {
+                MyHasError = true;
+                MyPosition = 0;
+                return false;
+            }
+            Buffer.MemoryCopy(pMem + Cursor, (byte*)Memory.ToPointer() + Offset, ByteSize, ByteSize);
+            MyPosition = Next;
+            return true;
+        }
+
         #endregion Method
         #region Objects
         /// <summary>

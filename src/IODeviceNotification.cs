@@ -66,7 +66,7 @@ namespace IOSystem
 		{
 			if (MyNotifyHandle != null)
 			{
-				if (IOSystem.FileSystem.UnregisterDeviceNotification(MyNotifyHandle) != 0)
+				if (Module1.UnregisterDeviceNotification(MyNotifyHandle) != 0)
 				{
 					MyNotifyHandle = null;
 				}
@@ -79,7 +79,7 @@ namespace IOSystem
 			{
 				return;
 			}
-			if (IOSystem.FileSystem.CloseHandle(MyDirectoryHandle) != 0)
+			if (Module1.CloseHandle(MyDirectoryHandle) != 0)
 			{
 				MyDirectoryHandle = null;
 			}
@@ -98,7 +98,7 @@ namespace IOSystem
 			{
 				return false;
 			}
-			if (IOSystem.FileSystem.UnregisterDeviceNotification(MyNotifyHandle) != 0)
+			if (Module1.UnregisterDeviceNotification(MyNotifyHandle) != 0)
 			{
 				MyNotifyHandle = null;
 				return true;
@@ -116,13 +116,50 @@ namespace IOSystem
 			{
 				return false;
 			}
-			if (IOSystem.FileSystem.CloseHandle(MyDirectoryHandle) != 0)
+			if (Module1.CloseHandle(MyDirectoryHandle) != 0)
 			{
 				MyDirectoryHandle = null;
 				return true;
 			}
 			MyDirectoryHandle = null;
 			return false;
+		}
+
+		/// <summary>
+		/// Opens the directory and registers the window for the device notices of its handle;
+		/// false, with nothing left open, when either step fails.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool Register(IntPtr WindowsHandle, string DirectoryPath)
+		{
+			if (DirectoryPath == null || DirectoryPath == string.Empty)
+			{
+				return false;
+			}
+			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(DirectoryPath));
+			// GENERIC_READ, shared for read, write and delete, OPEN_EXISTING, and
+			// FILE_FLAG_BACKUP_SEMANTICS so that a directory can be opened.
+			void* ptr = Module1.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000u, 7u, null, 3u, 0x02000000u, null);
+			Marshal.FreeHGlobal(FieldPtr);
+			if ((nint)ptr == -1)
+			{
+				return false;
+			}
+			_DEV_BROADCAST_HANDLE filter = default(_DEV_BROADCAST_HANDLE);
+			filter.dbch_size = (uint)sizeof(_DEV_BROADCAST_HANDLE);
+			filter.dbch_devicetype = (uint)IODeviceType.Handle;
+			filter.dbch_handle = ptr;
+			// 0 is DEVICE_NOTIFY_WINDOW_HANDLE.
+			void* ptr2 = Module1.RegisterDeviceNotificationW(WindowsHandle.ToPointer(), &filter, 0u);
+			if (ptr2 == null)
+			{
+				Module1.CloseHandle(ptr);
+				return false;
+			}
+			MyDirectoryHandle = ptr;
+			MyNotifyHandle = ptr2;
+			MyEqualsHandle = new IntPtr(ptr);
+			return true;
 		}
 
 		public static IODeviceNotification CreateNotify(IntPtr WindowsHandle, string DirectoryPath)

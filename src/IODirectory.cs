@@ -504,6 +504,359 @@ namespace IOSystem
                 Message.FileError(IOSystemErrorType.NoComplete, IOSystemAction.Shredder, Name, SourceFilePath, null, Data);
             }
         }
+        /// <summary>
+        /// Copies a file in chunks, moving WorkSize as it goes; with UseFileWorking each chunk is
+        /// reported as a read and a write, and the break flags are honoured between chunks.
+        /// </summary>
+        private static unsafe void CopyFileDirect(string Name, string SourceFilePath, string DestFilePath, _WIN32_FIND_DATAW* Data, IOSystemMessage Message)
+        {
+            long FileSize = (Data->nFileSizeLow) + ((Data->nFileSizeHigh & 0xffffffffL) * 4294967296L);
+            long CountSize = Message.WorkSize;
+            Message.WorkSize = CountSize + FileSize;
+            if (IOFile.Exists(DestFilePath) && !Message.OverrideFile)
+            {
+                Message.FileError(IOSystemErrorType.NoOverride, IOSystemAction.Copy, Name, SourceFilePath, DestFilePath, Data);
+                return;
+            }
+            IntPtr FieldPtr1 = Marshal.StringToHGlobalUni(GetExtendedPath(SourceFilePath));
+            IntPtr FieldPtr2 = Marshal.StringToHGlobalUni(GetExtendedPath(DestFilePath));
+            // GENERIC_READ with FILE_SHARE_READ and OPEN_EXISTING; GENERIC_WRITE with CREATE_ALWAYS.
+            void* Source = Module1.CreateFileW((char*)FieldPtr1.ToPointer(), 0x80000000, 1, null, 3, 128, null);
+            void* Dest = (nint)Source == -1 ? Source : Module1.CreateFileW((char*)FieldPtr2.ToPointer(), 0x40000000, 0, null, 2, 128, null);
+            Marshal.FreeHGlobal(FieldPtr1);
+            Marshal.FreeHGlobal(FieldPtr2);
+            if ((nint)Source == -1)
+            {
+                Message.FileError(IOSystemErrorType.NoOpen, IOSystemAction.Copy, Name, SourceFilePath, DestFilePath, Data);
+                return;
+            }
+            if ((nint)Dest == -1)
+            {
+                Module1.CloseHandle(Source);
+                Message.FileError(IOSystemErrorType.NoCreated, IOSystemAction.Copy, Name, SourceFilePath, DestFilePath, Data);
+                return;
+            }
+            uint BufferSize = 2000000;
+            byte* pBuffer = (byte*)Module1.malloc(BufferSize);
+            IOSystemErrorType Error = pBuffer == null ? IOSystemErrorType.NoMemory : IOSystemErrorType.Nothing;
+            long Position = 0;
+            while (Error == IOSystemErrorType.Nothing)
+            {
+                uint Read, Written;
+                if (Module1.ReadFile(Source, pBuffer, BufferSize, &Read, null) == 0)
+                {
+                    Error = IOSystemErrorType.NoComplete;
+                    break;
+                }
+                if (Read == 0)
+                {
+                    break;
+                }
+                if (Message.UseFileWorking)
+                {
+                    Message.FileWorking(IOSystemWorking.Read, Name, SourceFilePath, DestFilePath, Data);
+                }
+                if (Module1.WriteFile(Dest, pBuffer, Read, &Written, null) == 0 || Written != Read)
+                {
+                    Error = IOSystemErrorType.NoWriteable;
+                    break;
+                }
+                Position += Read;
+                if (Message.UseFileWorking)
+                {
+                    Message.WorkSize = CountSize + Position;
+                    Message.FileWorking(IOSystemWorking.Write, Name, SourceFilePath, DestFilePath, Data);
+                    if (Message.Break || Message.BreakSubSystem || Message.BreakWorking)
+                    {
+                        break;
+                    }
+                }
+            }
+            if (pBuffer != null)
+            {
+                Module1.free(pBuffer);
+            }
+            Module1.CloseHandle(Source);
+            Module1.CloseHandle(Dest);
+            Message.WorkSize = CountSize + FileSize;
+            if (Error != IOSystemErrorType.Nothing)
+            {
+                Message.FileError(Error, IOSystemAction.Copy, Name, SourceFilePath, DestFilePath, Data);
+            }
+        }
+        #endregion
+        #region private walks
+        private unsafe delegate bool IOEntryStep(string ItemName, string ItemPath, _WIN32_FIND_DATAW* Data);
+
+        /// <summary>
+        /// Lists a folder and hands every entry but "." and ".." to Step until Step returns false.
+        /// False when the folder cannot be listed.
+        /// </summary>
+        private static unsafe bool ListEntry(string DirectoryPath, IOEntryStep Step)
+        {
+            _WIN32_FIND_DATAW Data;
+            string Path = GetPathWithSeparator(DirectoryPath);
+            IntPtr FieldPtr = Marshal.StringToHGlobalUni(GetExtendedPath(Path + "*"));
+            void* Handle = Module1.FindFirstFileW((char*)FieldPtr.ToPointer(), &Data);
+            Marshal.FreeHGlobal(FieldPtr);
+            if ((nint)Handle == -1)
+            {
+                return false;
+            }
+            do
+            {
+                string ItemName = new string(Data.cFileName);
+                if (ItemName != "." && ItemName != ".." && !Step(ItemName, Path + ItemName, &Data))
+                {
+                    break;
+                }
+            } while (Module1.FindNextFileW(Handle, &Data) != 0);
+            Module1.FindClose(Handle);
+            return true;
+        }
+
+        /// <summary>
+        /// One folder of a walk: BreakWorking is cleared before each entry; after it Break ends the
+        /// walk and BreakSubSystem (then cleared) ends this folder. A folder that cannot be listed
+        /// goes to DirectoryError.
+        /// </summary>
+        private static unsafe bool WalkMessage(string Name, string DirectoryPath, string DestDirectoryPath, IOSystemAction Action, IOSystemMessage Message, IOEntryStep Step)
+        {
+            bool Listed = ListEntry(DirectoryPath, (ItemName, ItemPath, Data) =>
+            {
+                Message.BreakWorking = false;
+                Step(ItemName, ItemPath, Data);
+                if (Message.Break)
+                {
+                    return false;
+                }
+                if (Message.BreakSubSystem)
+                {
+                    Message.BreakSubSystem = false;
+                    return false;
+                }
+                return true;
+            });
+            if (!Listed)
+            {
+                Message.DirectoryError(IOSystemErrorType.NoOpen, Action, Name, DirectoryPath, DestDirectoryPath, null);
+            }
+            return Listed;
+        }
+
+        private static unsafe bool CreateMessage(string Name, string SourceDirectoryPath, string DestDirectoryPath, IOSystemAction Action, IOSystemMessage Message)
+        {
+            if (Create(DestDirectoryPath) || GetSystemType(DestDirectoryPath) == IOSystemType.Directory)
+            {
+                return true;
+            }
+            Message.DirectoryError(IOSystemErrorType.NoCreated, Action, Name, SourceDirectoryPath, DestDirectoryPath, null);
+            return false;
+        }
+
+        /// <summary>
+        /// Removes a listed folder once its entries are gone, unless Break was raised.
+        /// </summary>
+        private static unsafe bool RemoveMessage(string Name, string DirectoryPath, string DestDirectoryPath, IOSystemAction Action, IOSystemMessage Message)
+        {
+            if (Message.Break || Remove(DirectoryPath))
+            {
+                return true;
+            }
+            Message.DirectoryError(IOSystemErrorType.NoDelete, Action, Name, DirectoryPath, DestDirectoryPath, null);
+            return false;
+        }
+
+        private static unsafe bool FindMessage(string Name, string DirectoryPath, IOSystemMessage Message)
+        {
+            return WalkMessage(Name, DirectoryPath, null, IOSystemAction.Find, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) FindDirectory(ItemName, ItemPath, Data, Message);
+                else FindFile(ItemName, ItemPath, Data, Message);
+                return true;
+            });
+        }
+
+        private static unsafe bool ValueMessage(string Name, string DirectoryPath, long ClusterSize, IOSystemMessage Message)
+        {
+            return WalkMessage(Name, DirectoryPath, null, IOSystemAction.Value, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) ValueDirectory(ItemName, ItemPath, Data, ClusterSize, Message);
+                else ValueFile(ItemName, ItemPath, Data, ClusterSize, Message);
+                return true;
+            });
+        }
+
+        private static unsafe bool DeleteMessage(string Name, string DirectoryPath, IOSystemMessage Message)
+        {
+            bool Listed = WalkMessage(Name, DirectoryPath, null, IOSystemAction.Delete, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) DeleteDirectory(ItemName, ItemPath, Data, Message);
+                else DeleteFile(ItemName, ItemPath, Data, Message);
+                return true;
+            });
+            return Listed && RemoveMessage(Name, DirectoryPath, null, IOSystemAction.Delete, Message);
+        }
+
+        private static unsafe bool MoveMessage(string Name, string SourceDirectoryPath, string DestDirectoryPath, IOSystemMessage Message)
+        {
+            if (!CreateMessage(Name, SourceDirectoryPath, DestDirectoryPath, IOSystemAction.Move, Message))
+            {
+                return false;
+            }
+            string DestPath = GetPathWithSeparator(DestDirectoryPath);
+            bool Listed = WalkMessage(Name, SourceDirectoryPath, DestDirectoryPath, IOSystemAction.Move, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) MoveDirectory(ItemName, ItemPath, DestPath + ItemName, Data, Message);
+                else MoveFileDirect(ItemName, ItemPath, DestPath + ItemName, Data, Message);
+                return true;
+            });
+            return Listed && RemoveMessage(Name, SourceDirectoryPath, DestDirectoryPath, IOSystemAction.Move, Message);
+        }
+
+        private static unsafe bool CopyMessage(string Name, string SourceDirectoryPath, string DestDirectoryPath, IOSystemMessage Message)
+        {
+            if (!CreateMessage(Name, SourceDirectoryPath, DestDirectoryPath, IOSystemAction.Copy, Message))
+            {
+                return false;
+            }
+            string DestPath = GetPathWithSeparator(DestDirectoryPath);
+            return WalkMessage(Name, SourceDirectoryPath, DestDirectoryPath, IOSystemAction.Copy, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) CopyDirectory(ItemName, ItemPath, DestPath + ItemName, Data, Message);
+                else CopyFile(ItemName, ItemPath, DestPath + ItemName, Data, Message);
+                return true;
+            });
+        }
+
+        private static unsafe bool ShredderMessage(string Name, string DirectoryPath, IOSystemMessage Message)
+        {
+            return WalkMessage(Name, DirectoryPath, null, IOSystemAction.Shredder, Message, (ItemName, ItemPath, Data) =>
+            {
+                if ((Data->dwFileAttributes & 0x10) != 0) ShredderDirectory(ItemName, ItemPath, Data, Message);
+                else ShredderFile(ItemName, ItemPath, Data, Message);
+                return true;
+            });
+        }
+        #endregion
+        #region public walks
+        private static bool StartMessage(string DirectoryPath, IOSystemMessage Message)
+        {
+            if (DirectoryPath == null || DirectoryPath == string.Empty || Message == null)
+            {
+                return false;
+            }
+            Message.Clear();
+            return true;
+        }
+
+        /// <summary>
+        /// Reports every folder and file of the tree to the message's receiver.
+        /// </summary>
+        /// <returns>False when the folder cannot be listed or Break ended the walk</returns>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Find(string DirectoryPath, IOSystemMessage Message)
+        {
+            return StartMessage(DirectoryPath, Message) && FindMessage(GetName(DirectoryPath), DirectoryPath, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// Counts folders, files and bytes into the message's Value totals; with a ClusterSize
+        /// above 0 also the bytes the files take in whole clusters.
+        /// </summary>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Value(string DirectoryPath, long ClusterSize, IOSystemMessage Message)
+        {
+            return StartMessage(DirectoryPath, Message) && ValueMessage(GetName(DirectoryPath), DirectoryPath, ClusterSize, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// Deletes the folder with all its content.
+        /// </summary>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Delete(string DirectoryPath, IOSystemMessage Message)
+        {
+            return StartMessage(DirectoryPath, Message) && DeleteMessage(GetName(DirectoryPath), DirectoryPath, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// Moves the folder with all its content; DestDirectoryPath is the folder's new path.
+        /// </summary>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Move(string SourceDirectoryPath, string DestDirectoryPath, IOSystemMessage Message)
+        {
+            if (DestDirectoryPath == null || DestDirectoryPath == string.Empty)
+            {
+                return false;
+            }
+            return StartMessage(SourceDirectoryPath, Message) && MoveMessage(GetName(SourceDirectoryPath), SourceDirectoryPath, DestDirectoryPath, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// Copies the folder with all its content; DestDirectoryPath is the path of the copy.
+        /// </summary>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Copy(string SourceDirectoryPath, string DestDirectoryPath, IOSystemMessage Message)
+        {
+            if (DestDirectoryPath == null || DestDirectoryPath == string.Empty)
+            {
+                return false;
+            }
+            return StartMessage(SourceDirectoryPath, Message) && CopyMessage(GetName(SourceDirectoryPath), SourceDirectoryPath, DestDirectoryPath, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// Overwrites every file of the tree in place; names and sizes stay.
+        /// </summary>
+        [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public static bool Shredder(string DirectoryPath, IOSystemMessage Message)
+        {
+            return StartMessage(DirectoryPath, Message) && ShredderMessage(GetName(DirectoryPath), DirectoryPath, Message) && !Message.Break;
+        }
+
+        /// <summary>
+        /// The entries of a folder, null when it cannot be listed. With UseSubSystem each
+        /// subfolder's entries come before the subfolder itself; times are read only with UseTime.
+        /// </summary>
+        public static unsafe IOSystemEntry[] FindEntry([MarshalAs(UnmanagedType.U1)] bool UseDirectory, [MarshalAs(UnmanagedType.U1)] bool UseFile, [MarshalAs(UnmanagedType.U1)] bool UseTime, [MarshalAs(UnmanagedType.U1)] bool UseSubSystem, string DirectoryPath)
+        {
+            if (DirectoryPath == null || DirectoryPath == string.Empty)
+            {
+                return null;
+            }
+            System.Collections.Generic.List<IOSystemEntry> MyEntry = new System.Collections.Generic.List<IOSystemEntry>();
+            if (!FindEntry(UseDirectory, UseFile, UseTime, UseSubSystem, DirectoryPath, MyEntry))
+            {
+                return null;
+            }
+            return MyEntry.ToArray();
+        }
+
+        private static unsafe bool FindEntry(bool UseDirectory, bool UseFile, bool UseTime, bool UseSubSystem, string DirectoryPath, System.Collections.Generic.List<IOSystemEntry> MyEntry)
+        {
+            string Directory = GetPathWithSeparator(DirectoryPath);
+            return ListEntry(DirectoryPath, (ItemName, ItemPath, Data) =>
+            {
+                bool IsDirectory = (Data->dwFileAttributes & 0x10) != 0;
+                if (IsDirectory && UseSubSystem)
+                {
+                    FindEntry(UseDirectory, UseFile, UseTime, UseSubSystem, ItemPath, MyEntry);
+                }
+                if (IsDirectory ? UseDirectory : UseFile)
+                {
+                    if (UseTime)
+                    {
+                        MyEntry.Add(new IOSystemEntry(ItemName, Directory, Data));
+                    }
+                    else
+                    {
+                        long Size = (Data->nFileSizeLow) + ((Data->nFileSizeHigh & 0xffffffffL) * 4294967296L);
+                        MyEntry.Add(new IOSystemEntry((IOSystemAttribute)Data->dwFileAttributes, ItemName, Size, Directory, default(DateTime), default(DateTime), default(DateTime)));
+                    }
+                }
+                return true;
+            });
+        }
         #endregion
         #endregion //Native Message
 

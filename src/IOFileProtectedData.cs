@@ -52,11 +52,11 @@ namespace IOSystem
 		{
 			// Flag 2 requests movable memory, so the block must be locked to get a usable pointer;
 			// the 4 bytes hold the count, which starts at 0.
-			void* ptr = IOSystem.FileSystem.GlobalAlloc(2u, 4u);
+			void* ptr = Module1.GlobalAlloc(2u, 4u);
 			MyMemory = ptr;
 			if (ptr != null)
 			{
-				byte* ptr2 = (byte*)IOSystem.FileSystem.GlobalLock(ptr);
+				byte* ptr2 = (byte*)Module1.GlobalLock(ptr);
 				pCount = (uint*)ptr2;
 				pMemory = ptr2 + 4;
 				*(int*)ptr2 = 0;
@@ -73,8 +73,8 @@ namespace IOSystem
 			}
 			// The block is unlocked before the realloc so that movable memory can be moved; every
 			// pointer is then taken again from the new lock.
-			IOSystem.FileSystem.GlobalUnlock(MyMemory);
-			void* ptr = IOSystem.FileSystem.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
+			Module1.GlobalUnlock(MyMemory);
+			void* ptr = Module1.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
 			MyMemory = ptr;
 			// If the realloc fails, MyMemory is null but the old block is still there and pCount
 			// still points at it.
@@ -82,7 +82,7 @@ namespace IOSystem
 			{
 				return false;
 			}
-			byte* ptr2 = (byte*)IOSystem.FileSystem.GlobalLock(ptr);
+			byte* ptr2 = (byte*)Module1.GlobalLock(ptr);
 			pCount = (uint*)ptr2;
 			uint myMemorySize = MyMemorySize;
 			// pMemory points at the start of the newly added Size bytes; for example, growing from
@@ -96,13 +96,13 @@ namespace IOSystem
 		{
 			if (pCount != null)
 			{
-				IOSystem.FileSystem.GlobalUnlock(MyMemory);
+				Module1.GlobalUnlock(MyMemory);
 				pCount = null;
 				pMemory = null;
 			}
 			if (MyMemory != null)
 			{
-				IOSystem.FileSystem.GlobalFree(MyMemory);
+				Module1.GlobalFree(MyMemory);
 				MyMemory = null;
 			}
 		}
@@ -115,7 +115,7 @@ namespace IOSystem
 		{
 			if (pCount != null)
 			{
-				IOSystem.FileSystem.GlobalUnlock(MyMemory);
+				Module1.GlobalUnlock(MyMemory);
 				pCount = null;
 				pMemory = null;
 			}

@@ -102,7 +102,7 @@ namespace IOSystem
 				MyError = IOFileProtectedError.MemoryNoAllocate;
 				return;
 			}
-			byte* ptr = (byte*)IOSystem.FileSystem.malloc(MemorySize);
+			byte* ptr = (byte*)Module1.malloc(MemorySize);
 			pMemory = ptr;
 			if (ptr == null)
 			{
@@ -125,7 +125,7 @@ namespace IOSystem
 		{
 			if (pMemory != null)
 			{
-				IOSystem.FileSystem.free(pMemory);
+				Module1.free(pMemory);
 				pMemory = null;
 			}
 			MyIndex = 0u;

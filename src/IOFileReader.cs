@@ -74,7 +74,7 @@ namespace IOSystem
             MyHasError = true;
             if (FilePath != null && FilePath != string.Empty)
             {
-                IntPtr pt = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(IOFile.GetExtendedPath(FilePath));
+                IntPtr pt = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
                 fh = Module1.CreateFileW((char*)pt.ToPointer(), GENERIC_READ, FILE_SHARE_READ, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, null);
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(pt);
                 // The size is fetched only once the handle is stored, and after the error flag is
@@ -130,6 +130,61 @@ namespace IOSystem
                 return new Font(Name, Size, Style, Unit);
             }
             else return null;
+        }
+
+        private unsafe void GetSize()
+        {
+            long Value;
+            if (Module1.GetFileSizeEx(MyHandle, &Value) != 0)
+                MySize = Value;
+            else
+                MyHasError = true;
+        }
+
+        /// <summary>
+        /// Reads Count bytes at the position; a failed or short read sets the error flag.
+        /// </summary>
+        private unsafe bool ReadData(void* Buffer, uint Count)
+        {
+            uint Read;
+            if (MyHandle == null || MyHasError == true) return false;
+            if (Module1.ReadFile(MyHandle, Buffer, Count, &Read, null) == 0 || Read != Count)
+            {
+                MyHasError = true;
+                return false;
+            }
+            MyPosition += Count;
+            return true;
+        }
+        private unsafe byte ReadUInt8()
+        {
+            byte Value;
+            return (ReadData(&Value, 1) ? Value : (byte)0);
+        }
+        private unsafe float ReadSingle()
+        {
+            float Value;
+            return (ReadData(&Value, 4) ? Value : 0);
+        }
+        /// <summary>
+        /// An Int32 count of UTF-16 units, -1 for null, then the units.
+        /// </summary>
+        private unsafe string ReadString()
+        {
+            int Length;
+            if (ReadData(&Length, 4) == false) return null;
+            if (Length == -1) return null;
+            if (Length < -1)
+            {
+                MyHasError = true;
+                return null;
+            }
+            char[] Value = new char[Length];
+            fixed (char* pValue = Value)
+            {
+                if (Length > 0 && ReadData(pValue, (uint)Length * 2) == false) return null;
+            }
+            return new string(Value);
         }
 
         // IDisposable、ファイナライザ

@@ -78,7 +78,7 @@ namespace IOSystem
 						try
 						{
 						this.MyOwnerMemory = true;
-						this.pMemory =(Byte*) Win32FileMemory.malloc((UInt32)Length);
+						this.pMemory =(Byte*) Module1.malloc((UInt32)Length);
 								this.MyLength = Length;
 								fg_success = true;
 						}
@@ -116,7 +116,7 @@ namespace IOSystem
 						{
 								if (MyOwnerMemory)
 								{
-										Win32FileMemory.free(p);
+										Module1.free(p);
 								}
 
 						}
@@ -224,6 +224,32 @@ namespace IOSystem
 						IntPtr ptrdata = new IntPtr(((long)MyPosition) + ((byte*)pMemory));
 						Marshal.Copy(buffer, offset, ptrdata, count);
 						MyPosition += count;
+				}
+
+				/// <summary>
+				/// Moves the data into an owned block of the new length, keeping the bytes both
+				/// lengths share; memory the caller handed in is left to the caller.
+				/// </summary>
+				public override unsafe void SetLength(long value)
+				{
+						if (value < 0) value = 0;
+
+						Byte* p = (Byte*)Module1.malloc((nuint)(value == 0 ? 1 : value));
+						if (p == null)
+								throw new OutOfMemoryException();
+
+						long keep = value < MyLength ? value : MyLength;
+						if (pMemory != null && keep > 0)
+								Buffer.MemoryCopy(pMemory, p, value, keep);
+
+						if (MyOwnerMemory && pMemory != null)
+								Module1.free(pMemory);
+
+						pMemory = p;
+						MyOwnerMemory = true;
+						MyLength = value;
+
+						if (MyPosition > value) MyPosition = value;
 				}
 
 				public override void Flush()

@@ -45,7 +45,7 @@ namespace IOSystem
             get { return MySize; }
             set
             {
-                if (MyHandle != null && Module1.SetFilePointer(MyHandle, (int)value, 0, null) != 0xffffffff)
+                if (MyHandle != null && Module1.SetFilePointer(MyHandle, (int)value, null, 0) != 0xffffffff)
                     MySize = value;
             }
         }
@@ -96,7 +96,7 @@ namespace IOSystem
             MyHasError = true;
             if (FilePath != null && FilePath != string.Empty)
             {
-                FilePath = IOFile.GetExtendedPath(FilePath);
+                FilePath = IODirectory.GetExtendedPath(FilePath);
 
                 IntPtr pt = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(FilePath);
                 fh = Module1.CreateFileW((char*)pt.ToPointer(), GENERIC_WRITE | GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, null, CREATE_ALWAYS, FILE_ATTRIBUTE_NORMAL, null);
@@ -164,6 +164,43 @@ namespace IOSystem
                 return (WriteUInt8((byte)Value.Unit) != false ? true : false);
             }
             else return false;
+        }
+
+        /// <summary>
+        /// Writes Count bytes at the position; a failed or short write sets the error flag.
+        /// </summary>
+        private unsafe bool WriteData(void* Buffer, uint Count)
+        {
+            uint Written;
+            if (MyHandle == null || MyHasError == true) return false;
+            if (Module1.WriteFile(MyHandle, Buffer, Count, &Written, null) == 0 || Written != Count)
+            {
+                MyHasError = true;
+                return false;
+            }
+            MySize += Count;
+            return true;
+        }
+        private unsafe bool WriteUInt8(byte Value)
+        {
+            return WriteData(&Value, 1);
+        }
+        private unsafe bool WriteSingle(float Value)
+        {
+            return WriteData(&Value, 4);
+        }
+        /// <summary>
+        /// An Int32 count of UTF-16 units, -1 for null, then the units.
+        /// </summary>
+        private unsafe bool WriteString(string Value)
+        {
+            int Length = (Value == null ? -1 : Value.Length);
+            if (WriteData(&Length, 4) == false) return false;
+            if (Length <= 0) return true;
+            fixed (char* pValue = Value)
+            {
+                return WriteData(pValue, (uint)Length * 2);
+            }
         }
 
         // IDisposable、ファイナライザ

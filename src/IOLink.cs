@@ -162,6 +162,55 @@ namespace IOSystem
         }
 
         /// <summary>
+        /// Reads a .lnk file through the shell's link object; false when it cannot be read.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public unsafe bool Load(string LinkPath)
+        {
+            if (LinkPath == null || LinkPath == string.Empty) { return false; }
+
+            // CLSID_ShellLink and IID_IShellLinkW; 1 is CLSCTX_INPROC_SERVER.
+            Guid MyClassID = new Guid("00021401-0000-0000-C000-000000000046");
+            Guid MyInterfaceID = typeof(IShellLinkW).GUID;
+            void* pLink = null;
+            if (Module1.CoCreateInstance(&MyClassID, null, 1, &MyInterfaceID, &pLink) != 0 || pLink == null) { return false; }
+
+            object MyObject = Marshal.GetObjectForIUnknown((IntPtr)pLink);
+            Marshal.Release((IntPtr)pLink);
+            try
+            {
+                // 0 is STGM_READ.
+                if (((IPersistFile)MyObject).Load(LinkPath, 0) != 0) { return false; }
+                IShellLinkW MyShellLink = (IShellLinkW)MyObject;
+                // INFOTIPSIZE characters, enough for every text of a link.
+                char* pText = stackalloc char[1024];
+                int MyValue = 0;
+                ushort MyKey = 0;
+
+                MyPath = (MyShellLink.GetPath(pText, 1024, null, 0) == 0) ? new string(pText) : string.Empty;
+                MyArguments = (MyShellLink.GetArguments(pText, 1024) == 0) ? new string(pText) : string.Empty;
+                MyDescription = (MyShellLink.GetDescription(pText, 1024) == 0) ? new string(pText) : string.Empty;
+                MyWorkingDirectory = (MyShellLink.GetWorkingDirectory(pText, 1024) == 0) ? new string(pText) : string.Empty;
+                MyIconLocation = (MyShellLink.GetIconLocation(pText, 1024, &MyValue) == 0) ? new string(pText) : string.Empty;
+                MyIconIndex = MyValue;
+                MyHotKey = (MyShellLink.GetHotkey(&MyKey) == 0) ? MyKey : (ushort)0;
+                MyShowCmd = (MyShellLink.GetShowCmd(&MyValue) == 0) ? (IOLinkShowCmd)MyValue : IOLinkShowCmd.Nothing;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                Marshal.ReleaseComObject(MyObject);
+            }
+
+            MyLinkPath = LinkPath;
+            MyName = System.IO.Path.GetFileNameWithoutExtension(LinkPath);
+            return true;
+        }
+
+        /// <summary>
         /// Returns null, not an empty array, when the folder is unknown or has no .lnk files. Links
         /// that fail to load are skipped.
         /// </summary>
@@ -401,5 +450,45 @@ namespace IOSystem
                 return (MyCmd.ToString());
             }
         }
+    }
+
+    /// <summary>
+    /// The shell link object's interface, every slot in vtable order.
+    /// </summary>
+    [ComImport, Guid("000214F9-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    internal unsafe interface IShellLinkW
+    {
+        [PreserveSig] int GetPath(char* pszFile, int cch, _WIN32_FIND_DATAW* pfd, uint fFlags);
+        [PreserveSig] int GetIDList(void** ppidl);
+        [PreserveSig] int SetIDList(void* pidl);
+        [PreserveSig] int GetDescription(char* pszName, int cch);
+        [PreserveSig] int SetDescription(char* pszName);
+        [PreserveSig] int GetWorkingDirectory(char* pszDir, int cch);
+        [PreserveSig] int SetWorkingDirectory(char* pszDir);
+        [PreserveSig] int GetArguments(char* pszArgs, int cch);
+        [PreserveSig] int SetArguments(char* pszArgs);
+        [PreserveSig] int GetHotkey(ushort* pwHotkey);
+        [PreserveSig] int SetHotkey(ushort wHotkey);
+        [PreserveSig] int GetShowCmd(int* piShowCmd);
+        [PreserveSig] int SetShowCmd(int iShowCmd);
+        [PreserveSig] int GetIconLocation(char* pszIconPath, int cch, int* piIcon);
+        [PreserveSig] int SetIconLocation(char* pszIconPath, int iIcon);
+        [PreserveSig] int SetRelativePath(char* pszPathRel, uint dwReserved);
+        [PreserveSig] int Resolve(void* hwnd, uint fFlags);
+        [PreserveSig] int SetPath(char* pszFile);
+    }
+
+    /// <summary>
+    /// IPersistFile, with the IPersist slot before its own.
+    /// </summary>
+    [ComImport, Guid("0000010B-0000-0000-C000-000000000046"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    internal unsafe interface IPersistFile
+    {
+        [PreserveSig] int GetClassID(Guid* pClassID);
+        [PreserveSig] int IsDirty();
+        [PreserveSig] int Load([MarshalAs(UnmanagedType.LPWStr)] string pszFileName, uint dwMode);
+        [PreserveSig] int Save([MarshalAs(UnmanagedType.LPWStr)] string pszFileName, int fRemember);
+        [PreserveSig] int SaveCompleted([MarshalAs(UnmanagedType.LPWStr)] string pszFileName);
+        [PreserveSig] int GetCurFile(char** ppszFileName);
     }
 }

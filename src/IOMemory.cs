@@ -146,6 +146,16 @@ namespace IOSystem
 		static private UInt64 MyUnusedPhyscialMemory;
 		static private UInt64 MyVariationPhyscialMemory;
 
+		static unsafe IOMemory()
+		{
+			_MEMORYSTATUSEX Status = default(_MEMORYSTATUSEX);
+			Status.dwLength = (UInt32)sizeof(_MEMORYSTATUSEX);
+			if (Module1.GlobalMemoryStatusEx(&Status) != 0)
+			{
+				MyUnusedPhyscialMemory = Status.ullAvailPhys;
+			}
+		}
+
 		static public Int64 UnusedPhyscialMemory { get { return (Int64)MyUnusedPhyscialMemory; } }
 
 	};

@@ -395,16 +395,23 @@ namespace IOSystem
 			// anything else fails the whole read, and the children must end exactly at MySize.
 			while (this.MyOffset < this.MySize)
 			{
+				uint num = this.MyOffset;
 				if (!this.ReadHeader())
 				{
 					return false;
 				}
 				if (this.MyKey == IOResourceVersion.StringFileInfoKeyString && this.MyType == IOResourceVersion.StringFileInfoType && this.MyValueLength == IOResourceVersion.StringFileInfoValueLength)
 				{
-					if (!this.ReadStringLanguage())
+					// A StringFileInfo block holds one string table per language.
+					num = num + (uint)this.MyLength + 3u >> 2 << 2;
+					do
 					{
-						return false;
+						if (!this.ReadStringLanguage())
+						{
+							return false;
+						}
 					}
+					while (this.MyOffset < num);
 				}
 				else
 				{
@@ -419,6 +426,28 @@ namespace IOSystem
 				}
 			}
 			return this.MyOffset == this.MySize;
+		}
+
+		/// <summary>
+		/// The fixed block at MyOffset: all 52 bytes must be there and carry the signature.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		private unsafe bool ReadFixedFileInfo()
+		{
+			uint num = this.MyOffset;
+			if (num + 52u > this.MySize)
+			{
+				return false;
+			}
+			tagVS_FIXEDFILEINFO* ptr = (tagVS_FIXEDFILEINFO*)(this.pMemory + (int)num);
+			if (ptr->dwSignature != IOResourceVersion.FixedFileInfoSignature)
+			{
+				return false;
+			}
+			this.pFixedMemory = ptr;
+			this.MyFixedFileInfoOffset = num;
+			this.MyOffset = num + 52u + 3u >> 2 << 2;
+			return true;
 		}
 
 		private void OffsetString(IOResourceVersionString Item)
@@ -685,6 +714,72 @@ namespace IOSystem
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
+		}
+
+		/// <summary>
+		/// Reads a VS_VERSIONINFO block from a copy of Memory. A bad block gives false and the
+		/// defaults of a new object.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool Load(IntPtr Memory, int MemorySize)
+		{
+			this.Release();
+			this.MySize = 0u;
+			this.MyVersionLanguageList = new List<IOResourceVersionLanguage>();
+			this.MyVersionVarLanguageList = new List<IOResourceVersionVarLanguage>();
+			byte* ptr = (byte*)Memory.ToPointer();
+			if (ptr != null && MemorySize > 0)
+			{
+				this.pMemory = (byte*)Module1.malloc((uint)MemorySize);
+				if (this.pMemory != null)
+				{
+					Buffer.MemoryCopy(ptr, this.pMemory, MemorySize, MemorySize);
+					this.MySize = (uint)MemorySize;
+					this.MyOffset = 0u;
+					if (this.ReadVersionInfo())
+					{
+						return true;
+					}
+				}
+			}
+			this.Release();
+			this.MySize = 0u;
+			this.Install();
+			return false;
+		}
+
+		/// <summary>
+		/// Lays out and writes the whole VS_VERSIONINFO block, which Memory and MemorySize then
+		/// give; the fixed block moves inside it.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool CreateMemory()
+		{
+			if (this.pFixedMemory == null)
+			{
+				return false;
+			}
+			this.MyOffset = 0u;
+			this.OffsetVersionInfo();
+			uint myOffset = this.MyOffset;
+			byte* ptr = (byte*)Module1.malloc(myOffset);
+			if (ptr == null)
+			{
+				return false;
+			}
+			for (uint i = 0u; i < myOffset; i++)
+			{
+				ptr[i] = 0;
+			}
+			this.WriteHeader(ptr, 0u, (ushort)myOffset, IOResourceVersion.ValueLength, IOResourceVersion.Type, IOResourceVersion.KeyString);
+			Buffer.MemoryCopy(this.pFixedMemory, ptr + this.MyFixedFileInfoOffset, 52, 52);
+			this.WriteStringFileInfo(ptr);
+			this.WriteVarFileInfo(ptr);
+			this.Release();
+			this.pMemory = ptr;
+			this.pFixedMemory = (tagVS_FIXEDFILEINFO*)(ptr + this.MyFixedFileInfoOffset);
+			this.MySize = myOffset;
+			return true;
 		}
 
 		public IOResourceVersionLanguage InstallLanguage(string Letter)

@@ -23,6 +23,20 @@ namespace IOSystem
         private static string MyProgramFilesX64 = GetFolder(38);
         private static string MyProgramFilesX86 = GetFolder(42);
 
+        /// <summary>
+        /// The path of a CSIDL folder, null when Windows has none.
+        /// </summary>
+        private static unsafe string GetFolder(int Folder)
+        {
+            // MAX_PATH characters.
+            char* Path = stackalloc char[260];
+            if (Module1.SHGetSpecialFolderPathW(null, Path, Folder, 0) == 0)
+            {
+                return null;
+            }
+            return new string(Path);
+        }
+
         public static string ProgramFilesX86
         {
             get { return MyProgramFilesX86; }

@@ -17,7 +17,7 @@ namespace IOSystem
 				/// failing call, before any other native call can overwrite it. 112 is the Windows
 				/// code for a full disk.
 				/// </summary>
-				static public bool IsFullDisk { get { return Win32FileMemory.GetLastError() == 112; } }
+				static public bool IsFullDisk { get { return Module1.GetLastError() == 112; } }
 
 				private bool MyIsDirectory;
 				private IOSystemErrorType MyType;
@@ -195,7 +195,7 @@ namespace IOSystem
 						// The second argument gives the shutdown reason code passed to
 						// ExitWindowsEx. A nonzero result means the request was started, not that
 						// it has finished.
-						return (0) != Win32FileMemory.ExitWindowsEx(f, 262145);
+						return (0) != Module1.ExitWindowsEx(f, 262145);
 				}
 		};//class
 
@@ -211,10 +211,20 @@ namespace IOSystem
 				private static DateTime MyFileDateTimeMin;
 				private static Int32 LastRandomValue;
 
+				/// <summary>
+				/// FILETIME counts from 1601-01-01, so its ticks are the reference.
+				/// </summary>
+				static IOTime()
+				{
+						MyFileDateTimeMin = new DateTime(1601, 1, 1);
+						MyFileTimeRef = (UInt64)MyFileDateTimeMin.Ticks;
+						MyDateTimeMax = (UInt64)DateTime.MaxValue.Ticks;
+				}
+
 				static public UInt64 FileToDateTimeReference { get { return MyFileTimeRef; } }
 				static public UInt64 DateTimeMax { get { return MyDateTimeMax; } }
 				static public DateTime FileDateTimeMin { get { return MyFileDateTimeMin; } }
-				static public Int64 MilliTicks { get { return ((Int64)Win32FileMemory.GetTickCount64()); } }
+				static public Int64 MilliTicks { get { return ((Int64)Module1.GetTickCount64()); } }
 
 				/// <summary>
 				/// Joins the two 32-bit halves: for example, High 1 and Low 5 give 4294967296 + 5 =

@@ -22,6 +22,51 @@ namespace IOSystem
         private static byte MyProductType = 0;
         private static IOVersionWindow MyWindowVersion = 0;
 
+        /// <summary>
+        /// Reads the running version once, and names it by its numbers and product type.
+        /// </summary>
+        static unsafe IOVersionInfo()
+        {
+            int Wow64 = 0;
+            MyHas64BitWindows = IntPtr.Size == 8 || (Module1.IsWow64Process(Module1.GetCurrentProcess(), &Wow64) != 0 && Wow64 != 0);
+
+            _OSVERSIONINFOEXW Info = default(_OSVERSIONINFOEXW);
+            Info.dwOSVersionInfoSize = (uint)sizeof(_OSVERSIONINFOEXW);
+            if (Module1.GetVersionExW(&Info) == 0) { return; }
+
+            MyMajorVersion = Info.dwMajorVersion;
+            MyMinorVersion = Info.dwMinorVersion;
+            MyBuildNumber = Info.dwBuildNumber;
+            MyPlatformId = Info.dwPlatformId;
+            MyCSDVersion = new string(Info.szCSDVersion);
+            MyServicePackMajor = Info.wServicePackMajor;
+            MyServicePackMinor = Info.wServicePackMinor;
+            MySuiteMask = Info.wSuiteMask;
+            MyProductType = Info.wProductType;
+            MyHasVersion = true;
+
+            bool Workstation = Info.wProductType == (byte)IOVersionProduct.Workstation;
+            uint Version = MyMajorVersion * 100 + MyMinorVersion;
+            if (MyMajorVersion < 5) { MyWindowVersion = IOVersionWindow.WinLower; }
+            else if (Version == 500) { MyWindowVersion = IOVersionWindow.Win2000; }
+            else if (Version == 501) { MyWindowVersion = IOVersionWindow.WinXP; }
+            else if (Version == 502)
+            {
+                // 89 is SM_SERVERR2.
+                if (Workstation) { MyWindowVersion = IOVersionWindow.WinXP; }
+                else if ((MySuiteMask & 0x8000) != 0) { MyWindowVersion = IOVersionWindow.WinServerHome; }
+                else if (Module1.GetSystemMetrics(89) != 0) { MyWindowVersion = IOVersionWindow.WinServer2003R2; }
+                else { MyWindowVersion = IOVersionWindow.WinServer2003; }
+            }
+            else if (Version == 600) { MyWindowVersion = Workstation ? IOVersionWindow.WinVista : IOVersionWindow.WinServer2008; }
+            else if (Version == 601) { MyWindowVersion = Workstation ? IOVersionWindow.Win7 : IOVersionWindow.WinServer2008R2; }
+            else if (Version == 602) { MyWindowVersion = Workstation ? IOVersionWindow.Win8 : IOVersionWindow.WinServer2012; }
+            else if (Version == 603) { MyWindowVersion = Workstation ? IOVersionWindow.Win8 : IOVersionWindow.WinServer2012R2; }
+            else if (MyMajorVersion < 10) { MyWindowVersion = IOVersionWindow.WinHigher; }
+            else if (Version == 1000) { MyWindowVersion = Workstation ? IOVersionWindow.Win10 : IOVersionWindow.WinServer2016; }
+            else { MyWindowVersion = IOVersionWindow.WinHigher; }
+        }
+
         public static bool HasVersion
         {
             [return: MarshalAs(UnmanagedType.U1)]

@@ -337,6 +337,15 @@ namespace IOSystem
             MyItemList = new List<uint>();
         }
 
+        /// <summary>
+        /// Adds the translation entry of a language with code page 1200 (0x04b0): the language in
+        /// the low word, the code page in the high word.
+        /// </summary>
+        public void AddLCID(int LCID)
+        {
+            MyItemList.Add((uint)(LCID & 0xFFFF) | (1200u << 16));
+        }
+
         public void AddItem(uint Key)
         {
             MyItemList.Add(Key);
