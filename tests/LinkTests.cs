@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using IOSystem;
 using Xunit;
@@ -13,6 +14,7 @@ public class LinkTests
         Profile = Path.Combine(Path.GetTempPath(), "iosystem-profile-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("IOSYSTEM_PROFILE", Profile);
         Directory.CreateDirectory(Path.Combine(Profile, "Desktop"));
+        AppDomain.CurrentDomain.ProcessExit += (Sender, Args) => Directory.Delete(Profile, true);
     }
 
     /// <summary>
@@ -80,5 +82,33 @@ public class LinkTests
             Assert.Equal(IOLinkShowCmd.Maximized, Link.ShowCmd);
             Assert.Equal(0x41, Link.HotKey);
         }
+    }
+
+    [Fact]
+    public void DesktopLinksAreListedAndFoundByTarget()
+    {
+        string Desktop = Path.Combine(Profile, "Desktop");
+        Assert.Equal(Desktop, IOSpecialFolderInfo.Desktop);
+        File.WriteAllBytes(Path.Combine(Desktop, "One.lnk"), LinkFile(@"C:\One\one.exe", "one", "", "", "", 0, 1, 0));
+        File.WriteAllBytes(Path.Combine(Desktop, "Two.lnk"), LinkFile(@"C:\Two	wo.exe", "two", "", "", "", 0, 7, 0));
+        File.WriteAllBytes(Path.Combine(Desktop, "Broken.lnk"), new byte[] { 0x4C, 0, 0, 0, 1, 2, 3 });
+        File.WriteAllText(Path.Combine(Desktop, "notes.txt"), "not a link");
+
+        IOLink[] Links = IOLink.GetDesktopLinks(false);
+        Assert.Equal(new[] { "One", "Two" }, Array.ConvertAll(Links, l => l.Name).OrderBy(n => n));
+        Assert.Equal("Two", IOLink.GetDesktopLink(false, @"C:\Two	wo.exe").Name);
+        Assert.Null(IOLink.GetDesktopLink(false, @"C:\Three	hree.exe"));
+        Assert.False(new IOLink().Load(Path.Combine(Desktop, "Broken.lnk")));
+        Assert.False(new IOLink().Load(Path.Combine(Desktop, "Missing.lnk")));
+    }
+
+    [Fact]
+    public void SpecialFoldersLieUnderTheProfile()
+    {
+        Assert.Equal(Path.Combine(Profile, "Start Menu"), IOSpecialFolderInfo.StartMenu);
+        Assert.Equal(Path.Combine(Profile, "Start Menu", "Programs"), IOSpecialFolderInfo.StartMenuPrograms);
+        Assert.Equal(Path.Combine(Profile, "Start Menu", "Programs", "Startup"), IOSpecialFolderInfo.Startup);
+        Assert.EndsWith(Path.Combine("Users", "Public", "Desktop"), IOSpecialFolderInfo.CommonDesktop);
+        Assert.EndsWith("Program Files", IOSpecialFolderInfo.ProgramFilesX64);
     }
 }
