@@ -86,9 +86,7 @@ namespace IOSystem
 				IntPtr result = default(IntPtr);
 				return result;
 			}
-			// Only 32 bits are read at offset 12, so the handle value is truncated on a 64-bit
-			// process.
-			IntPtr result2 = new IntPtr(*(int*)((byte*)pHDR + 12));
+			IntPtr result2 = new IntPtr(((_DEV_BROADCAST_HANDLE*)pHDR)->dbch_handle);
 			return result2;
 		}
 

@@ -216,13 +216,13 @@ namespace IOSystem
 				IntPtr result = default(IntPtr);
 				return result;
 			}
-			// The type must be 6 (handle); the value at offset 12 is then read as 32 bits.
+			// The type must be 6 (handle) before the handle field is read.
 			if (*(uint*)((byte*)ptr + 4) != 6)
 			{
 				IntPtr result2 = default(IntPtr);
 				return result2;
 			}
-			IntPtr result3 = new IntPtr(*(int*)((byte*)ptr + 12));
+			IntPtr result3 = new IntPtr(ptr->dbch_handle);
 			return result3;
 		}
 

@@ -32,6 +32,27 @@ public class DeviceNotificationTests
             Assert.Null(IODeviceNotification.CreateNotify(Window.Handle, Folder.Combine("missing")));
         }
     }
+
+    [Fact]
+    public void NoticeForARegisteredFolderGivesItsHandle()
+    {
+        using (TestFolder Folder = new TestFolder())
+        using (Form Window = new Form())
+        {
+            IODeviceNotification Notify = IODeviceNotification.CreateNotify(Window.Handle, Folder.Path);
+            IntPtr Notice = DeviceDecoderTests.Block(6, Notify.EqualsHandle.ToInt64());
+            try
+            {
+                Assert.Equal(Notify.EqualsHandle, IODeviceNotification.GetHandle(Notice));
+                Assert.Equal(Notify.EqualsHandle, new IODeviceChangeArgs(new IntPtr(0x8001), Notice).GetHandle());
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(Notice);
+                Notify.Release();
+            }
+        }
+    }
 }
 
 public class ShutDownTests

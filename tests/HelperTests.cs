@@ -74,13 +74,22 @@ public class LinkTextTests
 
 public class DeviceDecoderTests
 {
-    static IntPtr Block(uint Type, uint Value)
+    // A volume block holds its 32-bit unit mask at offset 12; a handle block (DEV_BROADCAST_HANDLE)
+    // holds its pointer-sized handle at 12 in a 32-bit process and at 16 in a 64-bit one.
+    internal static IntPtr Block(uint Type, long Value)
     {
-        IntPtr Memory = Marshal.AllocHGlobal(24);
-        Marshal.Copy(new byte[24], 0, Memory, 24);
-        Marshal.WriteInt32(Memory, 0, 24);
+        IntPtr Memory = Marshal.AllocHGlobal(64);
+        Marshal.Copy(new byte[64], 0, Memory, 64);
+        Marshal.WriteInt32(Memory, 0, 64);
         Marshal.WriteInt32(Memory, 4, (int)Type);
-        Marshal.WriteInt32(Memory, 12, (int)Value);
+        if (Type == 6)
+        {
+            Marshal.WriteIntPtr(Memory, IntPtr.Size == 8 ? 16 : 12, new IntPtr(Value));
+        }
+        else
+        {
+            Marshal.WriteInt32(Memory, 12, (int)Value);
+        }
         return Memory;
     }
 
