@@ -338,7 +338,7 @@ namespace IOSystem
 			{
 				return false;
 			}
-			if (this.MyKey == IOResourceVersion.VarLanguageKeyString && this.MyType == IOResourceVersion.VarLanguageType && this.MyValueLength == IOResourceVersion.VarLanguageValueLength)
+			if (this.MyKey == IOResourceVersion.VarLanguageKeyString && this.MyType == IOResourceVersion.VarLanguageType && this.MyValueLength == this.MyLength - (this.MyOffset - num))
 			{
 				// Each entry in the translation value is a 32-bit number, so the loop steps 4
 				// bytes until the aligned block end.
@@ -392,7 +392,8 @@ namespace IOSystem
 				return false;
 			}
 			// After the fixed block, children must each be a StringFileInfo or VarFileInfo block;
-			// anything else fails the whole read, and the children must end exactly at MySize.
+			// anything else fails the whole read, and the children must end exactly at MySize, or
+			// at the padding after it when the last string ends unpadded.
 			while (this.MyOffset < this.MySize)
 			{
 				uint num = this.MyOffset;
@@ -425,7 +426,7 @@ namespace IOSystem
 					}
 				}
 			}
-			return this.MyOffset == this.MySize;
+			return this.MyOffset == (this.MySize + 3u >> 2 << 2);
 		}
 
 		/// <summary>
@@ -674,7 +675,7 @@ namespace IOSystem
 
 		private unsafe void WriteVarLanguage(byte* pMem, IOResourceVersionVarLanguage Item)
 		{
-			this.WriteHeader(pMem, Item.Offset, Item.Length, IOResourceVersion.VarLanguageValueLength, IOResourceVersion.VarLanguageType, IOResourceVersion.VarLanguageKeyString);
+			this.WriteHeader(pMem, Item.Offset, Item.Length, (ushort)(Item.ItemList.Count * IOResourceVersion.VarLanguageValueLength), IOResourceVersion.VarLanguageType, IOResourceVersion.VarLanguageKeyString);
 			uint* ptr = (uint*)((int)Item.OffsetValue + (long)pMem);
 			List<uint>.Enumerator enumerator = Item.ItemList.GetEnumerator();
 			if (enumerator.MoveNext())

@@ -63,8 +63,8 @@ namespace IOSystem
         {
             get
             {
-                // length equals zero terminated width, where the char width of windows is fixed at two byte
-                return (ushort)(MyKey.Length + 1);
+                // the value's length in chars, zero terminator included, as the block stores it
+                return (ushort)(MyValue.Length + 1);
             }
         }
 

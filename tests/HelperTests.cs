@@ -162,6 +162,7 @@ public class ResourceKeyTests
         Assert.Equal(string.Empty, Item.Value);
         Assert.Equal(24u, Item.KeySize);
         Assert.Equal(2u, Item.ValueSize);
+        Assert.Equal(9, new IOResourceVersionString(IOResourceVersionStringKey.CompanyName, "Acme Ltd").ValueLength);
 
         IOResourceVersion Version = new IOResourceVersion();
         IOResourceVersionLanguage Language = Version.InstallLanguage(1031);

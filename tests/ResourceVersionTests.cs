@@ -74,6 +74,30 @@ public class ResourceVersionTests
             Assert.Equal(0xFEEF04BDu, Version.Signature);
             Assert.Equal(0x00010002u, BitConverter.ToUInt32(Block, 48));
             Assert.Equal("StringFileInfo\0", Encoding.Unicode.GetString(Block, 92 + 6, 30));
+            int Translation = (92 + BitConverter.ToUInt16(Block, 92) + 3 & ~3) + 32;
+            Assert.Equal("Translation\0", Encoding.Unicode.GetString(Block, Translation + 6, 24));
+            Assert.Equal(8, BitConverter.ToUInt16(Block, Translation + 2));
+        }
+    }
+
+    [Fact]
+    public void BlockEndingUnpaddedLoads()
+    {
+        using (IOResourceVersion Source = Sample())
+        {
+            // VarFileInfo first and StringFileInfo last, so the block ends on the unpadded empty
+            // Comments value.
+            byte[] Block = Bytes(Source);
+            int Strings = BitConverter.ToUInt16(Block, 92);
+            byte[] Moved = Block.Take(92).Concat(Block.Skip(92 + Strings + 3 & ~3)).Concat(Block.Skip(92).Take(Strings)).ToArray();
+            BitConverter.GetBytes((ushort)Moved.Length).CopyTo(Moved, 0);
+            Assert.Equal(2, Moved.Length % 4);
+            bool Loaded;
+            IOResourceVersion Copy = LoadBytes(Moved, out Loaded);
+            Assert.True(Loaded);
+            Assert.Equal(new[] { "FileDescription=Werkzeug", "Comments=" }, Copy.VersionLanguageList[1].StringList.Select(s => s.Key + "=" + s.Value));
+            Assert.Equal(new uint[] { 0x04B00409, 0x04B00407 }, Assert.Single(Copy.VersionVarLanguageList).ItemList);
+            Copy.Dispose();
         }
     }
 
@@ -92,6 +116,11 @@ public class ResourceVersionTests
             Assert.Equal(1, Short.FileVersionMajor);
 
             Block[40] ^= 0xFF;
+            LoadBytes(Block, out Loaded);
+            Assert.False(Loaded);
+            Block[40] ^= 0xFF;
+            // A Translation whose value length counts one of its two entries.
+            Block[(92 + BitConverter.ToUInt16(Block, 92) + 3 & ~3) + 34] = 4;
             LoadBytes(Block, out Loaded);
             Assert.False(Loaded);
             Assert.False(new IOResourceVersion().Load(IntPtr.Zero, 10));
