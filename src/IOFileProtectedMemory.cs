@@ -138,8 +138,8 @@ namespace IOSystem
 		{
 			uint myMemorySize = MyMemorySize;
 			uint num = Index;
-			// Index and Size are clamped separately, so Index can end up beyond Size, and then
-			// GetByte never reaches the equality stop.
+			// Both are clamped to the capacity and Index then to Size, so GetByte reaches its
+			// equality stop.
 			if (num > myMemorySize)
 			{
 				num = myMemorySize;
@@ -148,6 +148,10 @@ namespace IOSystem
 			if (num2 > myMemorySize)
 			{
 				num2 = myMemorySize;
+			}
+			if (num > num2)
+			{
+				num = num2;
 			}
 			MyIndex = num;
 			MySize = num2;

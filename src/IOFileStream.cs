@@ -11,6 +11,7 @@ namespace IOSystem
 				private bool MyOwnerMemory;
 				private unsafe Byte* pMemory;
 				private Int64 MyLength;
+				private Int64 MyCapacity;
 				private Int64 MyPosition;
 
 				public unsafe nint Memory
@@ -57,6 +58,7 @@ namespace IOSystem
 						{
 						this.pMemory = (Byte*)Memory.ToPointer();
 								this.MyLength = Length;
+								this.MyCapacity = Length;
 								fg_success = true;
 						}
 						finally
@@ -80,6 +82,7 @@ namespace IOSystem
 						this.MyOwnerMemory = true;
 						this.pMemory =(Byte*) Module1.malloc((UInt32)Length);
 								this.MyLength = Length;
+								this.MyCapacity = Length;
 								fg_success = true;
 						}
 						finally
@@ -124,6 +127,7 @@ namespace IOSystem
 						pMemory = null;
 
 						MyLength = 0;
+						MyCapacity = 0;
 						MyPosition = 0;
 				}
 
@@ -154,9 +158,8 @@ namespace IOSystem
 				}
 
 				/// <summary>
-				/// The setter is bypassed, so MyPosition can fall outside the range 0..Length. The
-				/// return value is -1 whenever the new position is not strictly inside the data,
-				/// including exactly at Length.
+				/// The new position goes through the setter, so it is clamped into 0..Length, and is
+				/// returned.
 				/// </summary>
 				public override long Seek(long offset, SeekOrigin origin)
 				{
@@ -165,26 +168,21 @@ namespace IOSystem
 						{
 								case SeekOrigin.Begin:
 										ir = offset;
-										MyPosition = ir;
+										Position = ir;
 										break;
 								case SeekOrigin.Current:
 										ir = MyPosition + offset;
-										MyPosition = ir;
+										Position = ir;
 										break;
 								case SeekOrigin.End:
 										ir = MyLength + offset;
-										MyPosition = ir;
+										Position = ir;
 										break;
 								default:
 										ir = MyPosition;
 										break;
 						}
-						long ir2 = MyLength;
-
-						if(ir >= 0 && ir < ir2) 
-								return ir;
-
-						return -1;
+						return MyPosition;
 				}
 
 				public override unsafe void Write(byte[] buffer, int offset, int count)
@@ -202,10 +200,10 @@ namespace IOSystem
 						long iw = ir + count;
 
 						long ic = MyLength;
-						// Growth goes in steps of about 1,000,000 bytes so that small writes do
-						// not each trigger a resize. A single write larger than the step grows the
-						// stream exactly to its end.
-						if(iw>ic)
+						// The block grows in steps of about 1,000,000 bytes so that small writes do
+						// not each trigger a resize. A single write larger than the step grows it
+						// exactly to its end. The stream's length ends at the last byte written.
+						if(iw>MyCapacity)
 						{
 								// 超出预留动态空间
 								if (count > 1000000)
@@ -218,6 +216,7 @@ namespace IOSystem
 										SetLength(ic + 1000000);
 								}
 						}
+						if (iw > ic) MyLength = iw;
 	
 						// MyPosition and pMemory are read only after SetLength has run, because
 						// the resize can change them.
@@ -248,6 +247,7 @@ namespace IOSystem
 						pMemory = p;
 						MyOwnerMemory = true;
 						MyLength = value;
+						MyCapacity = value;
 
 						if (MyPosition > value) MyPosition = value;
 				}

@@ -226,6 +226,11 @@ public class MemoryBlockTests
             Assert.Equal("xy", Memory.GetStringChar(2));
             Assert.Equal(0, Memory.GetByte());
             Assert.Equal(IOFileProtectedError.MemoryIndex, Memory.Error);
+
+            // An index past the size stops at the size.
+            Memory.Reset(6, 2);
+            Assert.Equal(0, Memory.GetByte());
+            Assert.Equal(IOFileProtectedError.MemoryIndex, Memory.Error);
         }
         Assert.Equal(IOFileProtectedError.MemoryNoAllocate, new IOFileProtectedMemory(0, 0).Error);
     }
@@ -259,15 +264,23 @@ public class MemoryBlockTests
         {
             Assert.Equal(2, Stream.Seek(2, SeekOrigin.Begin));
             Stream.Write(new byte[] { 9, 9, 9, 9 }, 0, 4);
-            Assert.True(Stream.Length >= 6);
+            Assert.Equal(6, Stream.Length);
             Assert.Equal(6, Stream.Position);
             Assert.NotEqual(Given, (IntPtr)Stream.Memory);
+            // A small write past the end takes room the last growth reserved.
+            IntPtr Grown = (IntPtr)Stream.Memory;
+            Stream.Write(new byte[] { 7 }, 0, 1);
+            Assert.Equal(7, Stream.Length);
+            Assert.Equal(Grown, (IntPtr)Stream.Memory);
 
-            Stream.Position = 0;
-            byte[] Buffer = new byte[6];
-            Assert.Equal(6, Stream.Read(Buffer, 0, 6));
-            Assert.Equal(new byte[] { 1, 2, 9, 9, 9, 9 }, Buffer);
-            Assert.Equal(-1, Stream.Seek(0, SeekOrigin.End));
+            // Seek keeps the position in 0..Length and returns it.
+            Assert.Equal(0, Stream.Seek(-3, SeekOrigin.Begin));
+            byte[] Buffer = new byte[8];
+            Assert.Equal(7, Stream.Read(Buffer, 0, 8));
+            Assert.Equal(new byte[] { 1, 2, 9, 9, 9, 9, 7, 0 }, Buffer);
+            Assert.Equal(7, Stream.Seek(0, SeekOrigin.End));
+            Assert.Equal(7, Stream.Seek(5, SeekOrigin.Current));
+            Assert.Equal(0, Stream.Read(Buffer, 0, 8));
 
             Stream.SetLength(3);
             Assert.Equal(3, Stream.Position);
