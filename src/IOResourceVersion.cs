@@ -169,6 +169,7 @@ namespace IOSystem
 				*(int*)((long)this.pFixedMemory + 24L) = 63;
 				*(int*)((long)this.pFixedMemory + 28L) = 0;
 				*(int*)((long)this.pFixedMemory + 32L) = 4;
+				*(int*)((long)this.pFixedMemory + 36L) = 0;
 				*(int*)((long)this.pFixedMemory + 40L) = 0;
 				*(int*)((long)this.pFixedMemory + 44L) = 0;
 				*(int*)((long)this.pFixedMemory + 48L) = 0;

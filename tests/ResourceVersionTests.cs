@@ -63,6 +63,12 @@ public class ResourceVersionTests
     [Fact]
     public void BlockStartsWithItsHeaderAndFixedInfo()
     {
+        // Freed blocks full of 0xFF lie ready for the new object's fixed block.
+        foreach (IntPtr Dirty in Enumerable.Range(0, 64).Select(i => Marshal.AllocHGlobal(52)).ToArray())
+        {
+            Marshal.Copy(Enumerable.Repeat((byte)0xFF, 52).ToArray(), 0, Dirty, 52);
+            Marshal.FreeHGlobal(Dirty);
+        }
         using (IOResourceVersion Version = Sample())
         {
             byte[] Block = Bytes(Version);
@@ -73,6 +79,7 @@ public class ResourceVersionTests
             Assert.Equal(0xFEEF04BDu, BitConverter.ToUInt32(Block, 40));
             Assert.Equal(0xFEEF04BDu, Version.Signature);
             Assert.Equal(0x00010002u, BitConverter.ToUInt32(Block, 48));
+            Assert.Equal(0u, BitConverter.ToUInt32(Block, 40 + 36));
             Assert.Equal("StringFileInfo\0", Encoding.Unicode.GetString(Block, 92 + 6, 30));
             int Translation = (92 + BitConverter.ToUInt16(Block, 92) + 3 & ~3) + 32;
             Assert.Equal("Translation\0", Encoding.Unicode.GetString(Block, Translation + 6, 24));
