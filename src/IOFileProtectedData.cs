@@ -75,13 +75,13 @@ namespace IOSystem
 			// pointer is then taken again from the new lock.
 			Module1.GlobalUnlock(MyMemory);
 			void* ptr = Module1.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
-			MyMemory = ptr;
-			// If the realloc fails, MyMemory is null but the old block is still there and pCount
-			// still points at it.
+			// If the realloc fails, the old block stays in MyMemory, so Release still frees it,
+			// and pCount still points at it.
 			if (ptr == null)
 			{
 				return false;
 			}
+			MyMemory = ptr;
 			byte* ptr2 = (byte*)Module1.GlobalLock(ptr);
 			pCount = (uint*)ptr2;
 			uint myMemorySize = MyMemorySize;

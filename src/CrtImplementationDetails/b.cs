@@ -30,7 +30,10 @@ namespace CrtImplementationDetails
 			// The handler is prepared ahead of time so it can still run during unload, when
 			// compiling code may no longer be possible.
 			System.Runtime.CompilerServices.RuntimeHelpers.PrepareDelegate(handler);
-			base.Push(handler);
+			lock (ModuleUninitializer.@lock)
+			{
+				base.Push(handler);
+			}
 		}
 
 		private static object @lock;
@@ -60,9 +63,15 @@ namespace CrtImplementationDetails
 		[PrePrepareMethod]
 		private void SingletonDomainUnload(object source, System.EventArgs arguments)
 		{
-			// Each handler is called in turn. An exception from one handler stops the remaining
-			// ones, but the finally block still disposes the enumerator.
-			System.Collections.IEnumerator enumerator = base.GetEnumerator();
+			// Each handler is called in turn, from a copy taken under the lock. An exception from
+			// one handler stops the remaining ones, but the finally block still disposes the
+			// enumerator.
+			object[] handlers;
+			lock (ModuleUninitializer.@lock)
+			{
+				handlers = base.ToArray();
+			}
+			System.Collections.IEnumerator enumerator = handlers.GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
