@@ -59,7 +59,7 @@ namespace IOSystem
 			void* arg_2C_0 = MyHandle;
 			if (arg_2C_0 != null)
 			{
-				Module1.CloseHandle(arg_2C_0);
+				NativeMethods.CloseHandle(arg_2C_0);
 				MyHandle = (void*)0;
 				MySize = 0L;
 			}
@@ -73,7 +73,7 @@ namespace IOSystem
 			void* arg_2C_0 = MyHandle;
 			if (arg_2C_0 != null)
 			{
-				Module1.CloseHandle(arg_2C_0);
+				NativeMethods.CloseHandle(arg_2C_0);
 				MyHandle = (void*)0;
 				MySize = 0L;
 			}
@@ -87,7 +87,7 @@ namespace IOSystem
 				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
 				// CREATE_ALWAYS truncates any existing file at this path. Share mode 3 lets other
 				// handles read and write while this handle is open.
-				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
+				void* value = (void*)NativeMethods.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
 				Marshal.FreeHGlobal(arg_69_0);
 				// CreateFileW signals failure with INVALID_HANDLE_VALUE (-1), not null. In that
 				// case MyHandle stays null, but MyPath already holds the new path.
@@ -104,7 +104,7 @@ namespace IOSystem
 				{
 					return false;
 				}
-				if (Module1.SetEndOfFile(value) == 0)
+				if (NativeMethods.SetEndOfFile(value) == 0)
 				{
 					// A file that cannot be sized is closed and removed, so a failed Create leaves
 					// no partial file on disk.
@@ -126,7 +126,7 @@ namespace IOSystem
 			void* arg_2C_0 = MyHandle;
 			if (arg_2C_0 != null)
 			{
-				Module1.CloseHandle(arg_2C_0);
+				NativeMethods.CloseHandle(arg_2C_0);
 				MyHandle = (void*)0;
 				MySize = 0L;
 			}
@@ -138,7 +138,7 @@ namespace IOSystem
 				string extendedPath = IODirectory.GetExtendedPath(FilePath);
 				MyPath = extendedPath;
 				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
-				void* value = (void*)Module1.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
+				void* value = (void*)NativeMethods.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
 				Marshal.FreeHGlobal(arg_69_0);
 				if ((nint)value == (nint)(-1))
 				{
@@ -162,14 +162,14 @@ namespace IOSystem
 		public unsafe bool SetPosition(long Position)
 		{
 			void* arg_0C_0 = MyHandle;
-			return arg_0C_0 != null && Module1.SetFilePointerEx(arg_0C_0, Position, null, 0u) != 0;
+			return arg_0C_0 != null && NativeMethods.SetFilePointerEx(arg_0C_0, Position, null, 0u) != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool FlushBuffer()
 		{
 			void* arg_0C_0 = MyHandle;
-			return arg_0C_0 != null && Module1.FlushFileBuffers(arg_0C_0) != 0;
+			return arg_0C_0 != null && NativeMethods.FlushFileBuffers(arg_0C_0) != 0;
 		}
 
 		public unsafe void Close()
@@ -177,7 +177,7 @@ namespace IOSystem
 			void* arg_53_0 = MyHandle;
 			if (arg_53_0 != null)
 			{
-				Module1.CloseHandle(arg_53_0);
+				NativeMethods.CloseHandle(arg_53_0);
 				MyHandle = (void*)0;
 				MySize = 0L;
 			}
@@ -196,11 +196,11 @@ namespace IOSystem
 			}
 			else
 			{
-				Module1.CloseHandle(arg_0C_0);
+				NativeMethods.CloseHandle(arg_0C_0);
 				MyHandle = (void*)0;
 				MySize = 0L;
 				IntPtr intPtr = Marshal.StringToHGlobalUni(MyPath);
-				if (Module1.DeleteFileW((char*)intPtr.ToPointer()) != 0)
+				if (NativeMethods.DeleteFileW((char*)intPtr.ToPointer()) != 0)
 				{
 					Marshal.FreeHGlobal(intPtr);
 					result = true;

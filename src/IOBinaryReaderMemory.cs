@@ -179,7 +179,7 @@ namespace IOSystem
             }
             MySize = MemorySize;
 
-            void* pData = Module1.malloc((uint)MemorySize);
+            void* pData = NativeMethods.malloc((uint)MemorySize);
             pMem = (byte*)pData;
             if (pData == null)
             {
@@ -243,7 +243,7 @@ namespace IOSystem
                 byte* pOld = pMem;
                 if (pOld != null)
                 {
-                    Module1.free((void*)pOld);
+                    NativeMethods.free((void*)pOld);
                 }
             }
 
@@ -252,7 +252,7 @@ namespace IOSystem
             MySize = MemorySize;
 
             // The cast to uint truncates a size above 4 GB while MySize keeps the full value.
-            void* pData = Module1.malloc((uint)MemorySize);
+            void* pData = NativeMethods.malloc((uint)MemorySize);
             pMem = (byte*)pData;
             // After a failed allocation, pMem is null and MyMemoryOwner keeps its previous value.
             if (pData == null)
@@ -296,7 +296,7 @@ namespace IOSystem
                 if (pData != null)
                 {
                     //メモリーを解放する
-                    Module1.free((void*)pData);
+                    NativeMethods.free((void*)pData);
                     pMem = null;
                     MySize = 0;
                 }

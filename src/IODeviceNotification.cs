@@ -66,7 +66,7 @@ namespace IOSystem
 		{
 			if (MyNotifyHandle != null)
 			{
-				if (Module1.UnregisterDeviceNotification(MyNotifyHandle) != 0)
+				if (NativeMethods.UnregisterDeviceNotification(MyNotifyHandle) != 0)
 				{
 					MyNotifyHandle = null;
 				}
@@ -79,7 +79,7 @@ namespace IOSystem
 			{
 				return;
 			}
-			if (Module1.CloseHandle(MyDirectoryHandle) != 0)
+			if (NativeMethods.CloseHandle(MyDirectoryHandle) != 0)
 			{
 				MyDirectoryHandle = null;
 			}
@@ -98,7 +98,7 @@ namespace IOSystem
 			{
 				return false;
 			}
-			if (Module1.UnregisterDeviceNotification(MyNotifyHandle) != 0)
+			if (NativeMethods.UnregisterDeviceNotification(MyNotifyHandle) != 0)
 			{
 				MyNotifyHandle = null;
 				return true;
@@ -116,7 +116,7 @@ namespace IOSystem
 			{
 				return false;
 			}
-			if (Module1.CloseHandle(MyDirectoryHandle) != 0)
+			if (NativeMethods.CloseHandle(MyDirectoryHandle) != 0)
 			{
 				MyDirectoryHandle = null;
 				return true;
@@ -139,7 +139,7 @@ namespace IOSystem
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(DirectoryPath));
 			// GENERIC_READ, shared for read, write and delete, OPEN_EXISTING, and
 			// FILE_FLAG_BACKUP_SEMANTICS so that a directory can be opened.
-			void* ptr = Module1.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000u, 7u, null, 3u, 0x02000000u, null);
+			void* ptr = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000u, 7u, null, 3u, 0x02000000u, null);
 			Marshal.FreeHGlobal(FieldPtr);
 			if ((nint)ptr == -1)
 			{
@@ -150,10 +150,10 @@ namespace IOSystem
 			filter.dbch_devicetype = (uint)IODeviceType.Handle;
 			filter.dbch_handle = ptr;
 			// 0 is DEVICE_NOTIFY_WINDOW_HANDLE.
-			void* ptr2 = Module1.RegisterDeviceNotificationW(WindowsHandle.ToPointer(), &filter, 0u);
+			void* ptr2 = NativeMethods.RegisterDeviceNotificationW(WindowsHandle.ToPointer(), &filter, 0u);
 			if (ptr2 == null)
 			{
-				Module1.CloseHandle(ptr);
+				NativeMethods.CloseHandle(ptr);
 				return false;
 			}
 			MyDirectoryHandle = ptr;

@@ -20,7 +20,7 @@ namespace IOSystem
             [return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
             get
             {
-                return Module1.GetLastError() == 112; // ERROR_DISK_FULL. Disk is Full
+                return NativeMethods.GetLastError() == 112; // ERROR_DISK_FULL. Disk is Full
             }
         }
 
@@ -521,8 +521,8 @@ namespace IOSystem
             IntPtr FieldPtr1 = Marshal.StringToHGlobalUni(GetExtendedPath(SourceFilePath));
             IntPtr FieldPtr2 = Marshal.StringToHGlobalUni(GetExtendedPath(DestFilePath));
             // GENERIC_READ with FILE_SHARE_READ and OPEN_EXISTING; GENERIC_WRITE with CREATE_ALWAYS.
-            void* Source = Module1.CreateFileW((char*)FieldPtr1.ToPointer(), 0x80000000, 1, null, 3, 128, null);
-            void* Dest = (nint)Source == -1 ? Source : Module1.CreateFileW((char*)FieldPtr2.ToPointer(), 0x40000000, 0, null, 2, 128, null);
+            void* Source = NativeMethods.CreateFileW((char*)FieldPtr1.ToPointer(), 0x80000000, 1, null, 3, 128, null);
+            void* Dest = (nint)Source == -1 ? Source : NativeMethods.CreateFileW((char*)FieldPtr2.ToPointer(), 0x40000000, 0, null, 2, 128, null);
             Marshal.FreeHGlobal(FieldPtr1);
             Marshal.FreeHGlobal(FieldPtr2);
             if ((nint)Source == -1)
@@ -532,18 +532,18 @@ namespace IOSystem
             }
             if ((nint)Dest == -1)
             {
-                Module1.CloseHandle(Source);
+                NativeMethods.CloseHandle(Source);
                 Message.FileError(IOSystemErrorType.NoCreated, IOSystemAction.Copy, Name, SourceFilePath, DestFilePath, Data);
                 return;
             }
             uint BufferSize = 2000000;
-            byte* pBuffer = (byte*)Module1.malloc(BufferSize);
+            byte* pBuffer = (byte*)NativeMethods.malloc(BufferSize);
             IOSystemErrorType Error = pBuffer == null ? IOSystemErrorType.NoMemory : IOSystemErrorType.Nothing;
             long Position = 0;
             while (Error == IOSystemErrorType.Nothing)
             {
                 uint Read, Written;
-                if (Module1.ReadFile(Source, pBuffer, BufferSize, &Read, null) == 0)
+                if (NativeMethods.ReadFile(Source, pBuffer, BufferSize, &Read, null) == 0)
                 {
                     Error = IOSystemErrorType.NoComplete;
                     break;
@@ -556,7 +556,7 @@ namespace IOSystem
                 {
                     Message.FileWorking(IOSystemWorking.Read, Name, SourceFilePath, DestFilePath, Data);
                 }
-                if (Module1.WriteFile(Dest, pBuffer, Read, &Written, null) == 0 || Written != Read)
+                if (NativeMethods.WriteFile(Dest, pBuffer, Read, &Written, null) == 0 || Written != Read)
                 {
                     Error = IOSystemErrorType.NoWriteable;
                     break;
@@ -574,10 +574,10 @@ namespace IOSystem
             }
             if (pBuffer != null)
             {
-                Module1.free(pBuffer);
+                NativeMethods.free(pBuffer);
             }
-            Module1.CloseHandle(Source);
-            Module1.CloseHandle(Dest);
+            NativeMethods.CloseHandle(Source);
+            NativeMethods.CloseHandle(Dest);
             Message.WorkSize = CountSize + FileSize;
             if (Error != IOSystemErrorType.Nothing)
             {
@@ -597,7 +597,7 @@ namespace IOSystem
             _WIN32_FIND_DATAW Data;
             string Path = GetPathWithSeparator(DirectoryPath);
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(GetExtendedPath(Path + "*"));
-            void* Handle = Module1.FindFirstFileW((char*)FieldPtr.ToPointer(), &Data);
+            void* Handle = NativeMethods.FindFirstFileW((char*)FieldPtr.ToPointer(), &Data);
             Marshal.FreeHGlobal(FieldPtr);
             if ((nint)Handle == -1)
             {
@@ -610,8 +610,8 @@ namespace IOSystem
                 {
                     break;
                 }
-            } while (Module1.FindNextFileW(Handle, &Data) != 0);
-            Module1.FindClose(Handle);
+            } while (NativeMethods.FindNextFileW(Handle, &Data) != 0);
+            NativeMethods.FindClose(Handle);
             return true;
         }
 
@@ -1058,7 +1058,7 @@ namespace IOSystem
             }
 
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
-            uint Attribute = Module1.GetFileAttributesW((char*)FieldPtr.ToPointer());
+            uint Attribute = NativeMethods.GetFileAttributesW((char*)FieldPtr.ToPointer());
             Marshal.FreeHGlobal(FieldPtr);
             // uint.MaxValue is INVALID_FILE_ATTRIBUTES, meaning the path could not be queried; a
             // missing path and an access failure both end up here.
@@ -1114,7 +1114,7 @@ namespace IOSystem
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
             // The second argument is passed as zero, so no security attributes are given. Creating
             // a directory that already exists, or one whose parent is missing, returns false.
-            if (Module1.CreateDirectoryW((char*)FieldPtr.ToPointer(), 0) != 0)
+            if (NativeMethods.CreateDirectoryW((char*)FieldPtr.ToPointer(), 0) != 0)
             {
                 Marshal.FreeHGlobal(FieldPtr);
                 return true;
@@ -1154,7 +1154,7 @@ namespace IOSystem
             // Both buffers are freed on the success path and on the failure path, because neither
             // path returns before the free.
             char* Dst = (char*)FieldPtr2.ToPointer();
-            if (Module1.MoveFileW((char*)FieldPtr1.ToPointer(), Dst) != 0)
+            if (NativeMethods.MoveFileW((char*)FieldPtr1.ToPointer(), Dst) != 0)
             {
                 Marshal.FreeHGlobal(FieldPtr1);
                 Marshal.FreeHGlobal(FieldPtr2);
@@ -1231,8 +1231,8 @@ namespace IOSystem
             }
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
             // Normal (attribute)
-            Module1.SetFileAttributesW((char*)FieldPtr.ToPointer(), 128);
-            if (Module1.RemoveDirectoryW((char*)FieldPtr.ToPointer()) != 0)
+            NativeMethods.SetFileAttributesW((char*)FieldPtr.ToPointer(), 128);
+            if (NativeMethods.RemoveDirectoryW((char*)FieldPtr.ToPointer()) != 0)
             {
                 Marshal.FreeHGlobal(FieldPtr);
                 return true;
@@ -1268,8 +1268,8 @@ namespace IOSystem
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
             // As in the overload above, attributes are reset to normal before removal; a directory
             // that is not empty still fails.
-            Module1.SetFileAttributesW((char*)FieldPtr.ToPointer(), 128);
-            if (Module1.RemoveDirectoryW((char*)FieldPtr.ToPointer()) != 0)
+            NativeMethods.SetFileAttributesW((char*)FieldPtr.ToPointer(), 128);
+            if (NativeMethods.RemoveDirectoryW((char*)FieldPtr.ToPointer()) != 0)
             {
                 Marshal.FreeHGlobal(FieldPtr);
                 return true;
@@ -1303,7 +1303,7 @@ namespace IOSystem
                 FullName = @"\\?\" + DirectoryPath;
             }
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
-            uint Attribute = Module1.GetFileAttributesW((char*)FieldPtr.ToPointer());
+            uint Attribute = NativeMethods.GetFileAttributesW((char*)FieldPtr.ToPointer());
             Marshal.FreeHGlobal(FieldPtr);
             // This is true for any existing path, files included, because the attribute value is
             // not checked for the directory bit.
@@ -1337,7 +1337,7 @@ namespace IOSystem
                 FullName = @"\\?\" + DirectoryPath;
             }
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
-            uint Attribute = Module1.GetFileAttributesW((char*)FieldPtr.ToPointer());
+            uint Attribute = NativeMethods.GetFileAttributesW((char*)FieldPtr.ToPointer());
             Marshal.FreeHGlobal(FieldPtr);
             if (Attribute == uint.MaxValue)
             {
@@ -1379,7 +1379,7 @@ namespace IOSystem
 
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
             // Flags are passed through unchanged as Win32 attribute bits.
-            if (Module1.SetFileAttributesW((char*)FieldPtr.ToPointer(), (uint)Flags) != 0)
+            if (NativeMethods.SetFileAttributesW((char*)FieldPtr.ToPointer(), (uint)Flags) != 0)
             {
                 Marshal.FreeHGlobal(FieldPtr);
                 return true;
@@ -1413,7 +1413,7 @@ namespace IOSystem
             }
 
             IntPtr FieldPtr = Marshal.StringToHGlobalUni(FullName);
-            uint Attribute = Module1.GetFileAttributesW((char*)FieldPtr.ToPointer());
+            uint Attribute = NativeMethods.GetFileAttributesW((char*)FieldPtr.ToPointer());
             Marshal.FreeHGlobal(FieldPtr);
             uint AddRes;
             if (Attribute != uint.MaxValue)

@@ -16,7 +16,7 @@ namespace IOSystem
 				return false;
 			}
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
-			int Ret = Module1.DeleteFileW((char*)FieldPtr.ToPointer());
+			int Ret = NativeMethods.DeleteFileW((char*)FieldPtr.ToPointer());
 			Marshal.FreeHGlobal(FieldPtr);
 			return Ret != 0;
 		}
@@ -32,7 +32,7 @@ namespace IOSystem
 				return false;
 			}
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
-			uint Attribute = Module1.GetFileAttributesW((char*)FieldPtr.ToPointer());
+			uint Attribute = NativeMethods.GetFileAttributesW((char*)FieldPtr.ToPointer());
 			Marshal.FreeHGlobal(FieldPtr);
 			// 0x10 is FILE_ATTRIBUTE_DIRECTORY.
 			return Attribute != uint.MaxValue && (Attribute & 0x10) == 0;
@@ -50,7 +50,7 @@ namespace IOSystem
 			}
 			IntPtr FieldPtr1 = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(SourceFilePath));
 			IntPtr FieldPtr2 = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(DestFilePath));
-			int Ret = Module1.MoveFileW((char*)FieldPtr1.ToPointer(), (char*)FieldPtr2.ToPointer());
+			int Ret = NativeMethods.MoveFileW((char*)FieldPtr1.ToPointer(), (char*)FieldPtr2.ToPointer());
 			Marshal.FreeHGlobal(FieldPtr1);
 			Marshal.FreeHGlobal(FieldPtr2);
 			return Ret != 0;

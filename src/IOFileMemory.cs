@@ -55,7 +55,7 @@ namespace IOSystem
 								UInt32 size32 = (UInt32)Size;
 								if ((Int64)size32 == Size)
 								{
-										this.pMem = (Byte*)Module1.malloc(size32);
+										this.pMem = (Byte*)NativeMethods.malloc(size32);
 										if (this.pMem != null)
 										{
 												this.MySize = (UInt64)Size;
@@ -71,7 +71,7 @@ namespace IOSystem
 								UInt32 size32 = (UInt32)Size;
 								if (size32 == Size)
 								{
-										this.pMem = (Byte*)Module1.malloc(size32);
+										this.pMem = (Byte*)NativeMethods.malloc(size32);
 										if (this.pMem != null)
 										{
 												this.MySize = Size;
@@ -85,7 +85,7 @@ namespace IOSystem
 						Byte* p = pMem;
 						if (p != null)
 						{
-								Module1.free(p);
+								NativeMethods.free(p);
 								pMem = null;
 								MySize = 0;
 						}
@@ -96,7 +96,7 @@ namespace IOSystem
 						Byte* p = pMem;
 						if (p != null)
 						{
-								Module1.free(p);
+								NativeMethods.free(p);
 								pMem = null;
 								MySize = 0;
 						}
@@ -119,7 +119,7 @@ namespace IOSystem
 						Byte* p = pMem;
 						if (p != null)
 						{
-								Module1.free(p);
+								NativeMethods.free(p);
 								pMem = null;
 								MySize = 0;
 						}
@@ -145,7 +145,7 @@ namespace IOSystem
 								Byte* p = pMem;
 								if (p != null)
 								{
-										Module1.free(p);
+										NativeMethods.free(p);
 										pMem = null;
 										MySize = 0;
 								}

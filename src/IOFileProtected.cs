@@ -19,7 +19,7 @@ namespace IOSystem
 			}
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
 			// GENERIC_READ, FILE_SHARE_READ, OPEN_EXISTING.
-			void* Handle = Module1.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000, 1, null, 3, 128, null);
+			void* Handle = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000, 1, null, 3, 128, null);
 			Marshal.FreeHGlobal(FieldPtr);
 			long FileSize;
 			if ((nint)Handle == -1)
@@ -27,9 +27,9 @@ namespace IOSystem
 				MyError = IOFileProtectedError.FileNoOpen;
 				return;
 			}
-			if (Module1.GetFileSizeEx(Handle, &FileSize) == 0)
+			if (NativeMethods.GetFileSizeEx(Handle, &FileSize) == 0)
 			{
-				Module1.CloseHandle(Handle);
+				NativeMethods.CloseHandle(Handle);
 				MyError = IOFileProtectedError.FileNoOpen;
 				return;
 			}
@@ -53,7 +53,7 @@ namespace IOSystem
 				return MyError;
 			}
 			uint Done = 0;
-			int Ret = Module1.ReadFile(MyHandle, (byte*)Memory.ToPointer() + MemoryOffset, Count, &Done, null);
+			int Ret = NativeMethods.ReadFile(MyHandle, (byte*)Memory.ToPointer() + MemoryOffset, Count, &Done, null);
 			MyPosition += Done;
 			if (Ret == 0 || Done != Count)
 			{

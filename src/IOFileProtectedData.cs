@@ -52,11 +52,11 @@ namespace IOSystem
 		{
 			// Flag 2 requests movable memory, so the block must be locked to get a usable pointer;
 			// the 4 bytes hold the count, which starts at 0.
-			void* ptr = Module1.GlobalAlloc(2u, 4u);
+			void* ptr = NativeMethods.GlobalAlloc(2u, 4u);
 			MyMemory = ptr;
 			if (ptr != null)
 			{
-				byte* ptr2 = (byte*)Module1.GlobalLock(ptr);
+				byte* ptr2 = (byte*)NativeMethods.GlobalLock(ptr);
 				pCount = (uint*)ptr2;
 				pMemory = ptr2 + 4;
 				*(int*)ptr2 = 0;
@@ -73,8 +73,8 @@ namespace IOSystem
 			}
 			// The block is unlocked before the realloc so that movable memory can be moved; every
 			// pointer is then taken again from the new lock.
-			Module1.GlobalUnlock(MyMemory);
-			void* ptr = Module1.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
+			NativeMethods.GlobalUnlock(MyMemory);
+			void* ptr = NativeMethods.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
 			// If the realloc fails, the old block stays in MyMemory, so Release still frees it,
 			// and pCount still points at it.
 			if (ptr == null)
@@ -82,7 +82,7 @@ namespace IOSystem
 				return false;
 			}
 			MyMemory = ptr;
-			byte* ptr2 = (byte*)Module1.GlobalLock(ptr);
+			byte* ptr2 = (byte*)NativeMethods.GlobalLock(ptr);
 			pCount = (uint*)ptr2;
 			uint myMemorySize = MyMemorySize;
 			// pMemory points at the start of the newly added Size bytes; for example, growing from
@@ -96,13 +96,13 @@ namespace IOSystem
 		{
 			if (pCount != null)
 			{
-				Module1.GlobalUnlock(MyMemory);
+				NativeMethods.GlobalUnlock(MyMemory);
 				pCount = null;
 				pMemory = null;
 			}
 			if (MyMemory != null)
 			{
-				Module1.GlobalFree(MyMemory);
+				NativeMethods.GlobalFree(MyMemory);
 				MyMemory = null;
 			}
 		}
@@ -115,7 +115,7 @@ namespace IOSystem
 		{
 			if (pCount != null)
 			{
-				Module1.GlobalUnlock(MyMemory);
+				NativeMethods.GlobalUnlock(MyMemory);
 				pCount = null;
 				pMemory = null;
 			}

@@ -94,7 +94,7 @@ namespace IOSystem
 			}
 			// The result of CloseHandle is ignored, and the state resets anyway, so Close returns
 			// true whenever a handle was there.
-			Module1.CloseHandle(MyHandle);
+			NativeMethods.CloseHandle(MyHandle);
 			MyHandle = null;
 			MyPosition = 0uL;
 			MySize = 0uL;
@@ -124,7 +124,7 @@ namespace IOSystem
 			int result;
 			// Returns true only when FlushFileBuffers succeeds; with no handle it returns false
 			// without a call.
-			if (Module1.FlushFileBuffers(MyHandle) != 0)
+			if (NativeMethods.FlushFileBuffers(MyHandle) != 0)
 			{
 				int num = 1;
 				result = num;

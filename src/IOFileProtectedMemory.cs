@@ -102,7 +102,7 @@ namespace IOSystem
 				MyError = IOFileProtectedError.MemoryNoAllocate;
 				return;
 			}
-			byte* ptr = (byte*)Module1.malloc(MemorySize);
+			byte* ptr = (byte*)NativeMethods.malloc(MemorySize);
 			pMemory = ptr;
 			if (ptr == null)
 			{
@@ -125,7 +125,7 @@ namespace IOSystem
 		{
 			if (pMemory != null)
 			{
-				Module1.free(pMemory);
+				NativeMethods.free(pMemory);
 				pMemory = null;
 			}
 			MyIndex = 0u;

@@ -41,7 +41,7 @@ namespace IOSystem
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -49,7 +49,7 @@ namespace IOSystem
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -64,7 +64,7 @@ namespace IOSystem
 
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
 
@@ -75,7 +75,7 @@ namespace IOSystem
             if (FilePath != null && FilePath != string.Empty)
             {
                 IntPtr pt = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
-                fh = Module1.CreateFileW((char*)pt.ToPointer(), GENERIC_READ, FILE_SHARE_READ, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, null);
+                fh = NativeMethods.CreateFileW((char*)pt.ToPointer(), GENERIC_READ, FILE_SHARE_READ, null, OPEN_EXISTING, FILE_ATTRIBUTE_NORMAL, null);
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(pt);
                 // The size is fetched only once the handle is stored, and after the error flag is
                 // cleared.
@@ -94,7 +94,7 @@ namespace IOSystem
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -135,7 +135,7 @@ namespace IOSystem
         private unsafe void GetSize()
         {
             long Value;
-            if (Module1.GetFileSizeEx(MyHandle, &Value) != 0)
+            if (NativeMethods.GetFileSizeEx(MyHandle, &Value) != 0)
                 MySize = Value;
             else
                 MyHasError = true;
@@ -148,7 +148,7 @@ namespace IOSystem
         {
             uint Read;
             if (MyHandle == null || MyHasError == true) return false;
-            if (Module1.ReadFile(MyHandle, Buffer, Count, &Read, null) == 0 || Read != Count)
+            if (NativeMethods.ReadFile(MyHandle, Buffer, Count, &Read, null) == 0 || Read != Count)
             {
                 MyHasError = true;
                 return false;
@@ -196,7 +196,7 @@ namespace IOSystem
             {
                 if (MyHandle != null)
                 {
-                    Module1.CloseHandle(MyHandle);
+                    NativeMethods.CloseHandle(MyHandle);
                     MyHandle = null;
                 }
             }

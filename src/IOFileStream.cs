@@ -80,7 +80,7 @@ namespace IOSystem
 						try
 						{
 						this.MyOwnerMemory = true;
-						this.pMemory =(Byte*) Module1.malloc((UInt32)Length);
+						this.pMemory =(Byte*) NativeMethods.malloc((UInt32)Length);
 								this.MyLength = Length;
 								this.MyCapacity = Length;
 								fg_success = true;
@@ -119,7 +119,7 @@ namespace IOSystem
 						{
 								if (MyOwnerMemory)
 								{
-										Module1.free(p);
+										NativeMethods.free(p);
 								}
 
 						}
@@ -233,7 +233,7 @@ namespace IOSystem
 				{
 						if (value < 0) value = 0;
 
-						Byte* p = (Byte*)Module1.malloc((nuint)(value == 0 ? 1 : value));
+						Byte* p = (Byte*)NativeMethods.malloc((nuint)(value == 0 ? 1 : value));
 						if (p == null)
 								throw new OutOfMemoryException();
 
@@ -242,7 +242,7 @@ namespace IOSystem
 								Buffer.MemoryCopy(pMemory, p, value, keep);
 
 						if (MyOwnerMemory && pMemory != null)
-								Module1.free(pMemory);
+								NativeMethods.free(pMemory);
 
 						pMemory = p;
 						MyOwnerMemory = true;

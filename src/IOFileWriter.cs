@@ -45,7 +45,7 @@ namespace IOSystem
             get { return MySize; }
             set
             {
-                if (MyHandle != null && Module1.SetFilePointer(MyHandle, (int)value, null, 0) != 0xffffffff)
+                if (MyHandle != null && NativeMethods.SetFilePointer(MyHandle, (int)value, null, 0) != 0xffffffff)
                     MySize = value;
             }
         }
@@ -54,7 +54,7 @@ namespace IOSystem
         /// Checks Win32 error 112 from the most recent failing call on this thread, so it must be
         /// read right after the failed write.
         /// </summary>
-        public static bool IsLastErrorDiskFull { get { return (Module1.GetLastError() == 112); } }
+        public static bool IsLastErrorDiskFull { get { return (NativeMethods.GetLastError() == 112); } }
         
         public IOFileWriter()
         {
@@ -64,7 +64,7 @@ namespace IOSystem
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -72,7 +72,7 @@ namespace IOSystem
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -87,7 +87,7 @@ namespace IOSystem
 
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
 
@@ -99,7 +99,7 @@ namespace IOSystem
                 FilePath = IODirectory.GetExtendedPath(FilePath);
 
                 IntPtr pt = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(FilePath);
-                fh = Module1.CreateFileW((char*)pt.ToPointer(), GENERIC_WRITE | GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, null, CREATE_ALWAYS, FILE_ATTRIBUTE_NORMAL, null);
+                fh = NativeMethods.CreateFileW((char*)pt.ToPointer(), GENERIC_WRITE | GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE, null, CREATE_ALWAYS, FILE_ATTRIBUTE_NORMAL, null);
                 // The unmanaged copy is freed right after the call whatever the result.
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(pt);
 
@@ -118,13 +118,13 @@ namespace IOSystem
         public unsafe bool FlushBuffer()
         {
             if (MyHandle == null) return false;
-            return (Module1.FlushFileBuffers(MyHandle) != 0 ? true : false);
+            return (NativeMethods.FlushFileBuffers(MyHandle) != 0 ? true : false);
         }
         public unsafe void Close()
         {
             if (MyHandle != null)
             {
-                Module1.CloseHandle(MyHandle);
+                NativeMethods.CloseHandle(MyHandle);
                 MyHandle = null;
             }
         }
@@ -173,7 +173,7 @@ namespace IOSystem
         {
             uint Written;
             if (MyHandle == null || MyHasError == true) return false;
-            if (Module1.WriteFile(MyHandle, Buffer, Count, &Written, null) == 0 || Written != Count)
+            if (NativeMethods.WriteFile(MyHandle, Buffer, Count, &Written, null) == 0 || Written != Count)
             {
                 MyHasError = true;
                 return false;
@@ -213,7 +213,7 @@ namespace IOSystem
             {
                 if (MyHandle != null)
                 {
-                    Module1.CloseHandle(MyHandle);
+                    NativeMethods.CloseHandle(MyHandle);
                     MyHandle = null;
                 }
             }

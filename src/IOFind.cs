@@ -288,7 +288,7 @@ namespace IOSystem
 			// close.
 			if (MyHandle != null)
 			{
-				Module1.FindClose(MyHandle);
+				NativeMethods.FindClose(MyHandle);
 				MyHandle = null;
 			}
 			MyDirectoryPath = null;
@@ -298,7 +298,7 @@ namespace IOSystem
 		{
 			if (MyHandle != null)
 			{
-				Module1.FindClose(MyHandle);
+				NativeMethods.FindClose(MyHandle);
 				MyHandle = null;
 			}
 			MyDirectoryPath = null;
@@ -313,7 +313,7 @@ namespace IOSystem
 			{
 				if (MyHandle != null)
 				{
-					Module1.FindClose(MyHandle);
+					NativeMethods.FindClose(MyHandle);
 					MyHandle = null;
 				}
 				MyDirectoryPath = null;

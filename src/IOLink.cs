@@ -173,7 +173,7 @@ namespace IOSystem
             Guid MyClassID = new Guid("00021401-0000-0000-C000-000000000046");
             Guid MyInterfaceID = typeof(IShellLinkW).GUID;
             void* pLink = null;
-            if (Module1.CoCreateInstance(&MyClassID, null, 1, &MyInterfaceID, &pLink) != 0 || pLink == null) { return false; }
+            if (NativeMethods.CoCreateInstance(&MyClassID, null, 1, &MyInterfaceID, &pLink) != 0 || pLink == null) { return false; }
 
             object MyObject = Marshal.GetObjectForIUnknown((IntPtr)pLink);
             Marshal.Release((IntPtr)pLink);

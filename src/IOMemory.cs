@@ -150,7 +150,7 @@ namespace IOSystem
 		{
 			_MEMORYSTATUSEX Status = default(_MEMORYSTATUSEX);
 			Status.dwLength = (UInt32)sizeof(_MEMORYSTATUSEX);
-			if (Module1.GlobalMemoryStatusEx(&Status) != 0)
+			if (NativeMethods.GlobalMemoryStatusEx(&Status) != 0)
 			{
 				MyUnusedPhyscialMemory = Status.ullAvailPhys;
 			}

@@ -110,7 +110,7 @@ namespace IOSystem
 				byte* ptr = this.pMemory;
 				if (ptr != null)
 				{
-					Module1.free(ptr);
+					NativeMethods.free(ptr);
 					this.pMemory = null;
 					this.pFixedMemory = null;
 				}
@@ -132,7 +132,7 @@ namespace IOSystem
 			byte* ptr = this.pMemory;
 			if (ptr != null)
 			{
-				Module1.free(ptr);
+				NativeMethods.free(ptr);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -143,7 +143,7 @@ namespace IOSystem
 			byte* ptr = this.pMemory;
 			if (ptr != null)
 			{
-				Module1.free(ptr);
+				NativeMethods.free(ptr);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -155,7 +155,7 @@ namespace IOSystem
 			this.MyVersionVarLanguageList = new List<IOResourceVersionVarLanguage>();
 			// A 52-byte fixed block is allocated on its own; if malloc fails both pointers stay
 			// null and every property reading the fixed block must not be used.
-			void* ptr = Module1.malloc(52u);
+			void* ptr = NativeMethods.malloc(52u);
 			this.pMemory = (byte*)ptr;
 			if (ptr != null)
 			{
@@ -712,7 +712,7 @@ namespace IOSystem
 			byte* ptr = this.pMemory;
 			if (ptr != null)
 			{
-				Module1.free(ptr);
+				NativeMethods.free(ptr);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -732,7 +732,7 @@ namespace IOSystem
 			byte* ptr = (byte*)Memory.ToPointer();
 			if (ptr != null && MemorySize > 0)
 			{
-				this.pMemory = (byte*)Module1.malloc((uint)MemorySize);
+				this.pMemory = (byte*)NativeMethods.malloc((uint)MemorySize);
 				if (this.pMemory != null)
 				{
 					Buffer.MemoryCopy(ptr, this.pMemory, MemorySize, MemorySize);
@@ -764,7 +764,7 @@ namespace IOSystem
 			this.MyOffset = 0u;
 			this.OffsetVersionInfo();
 			uint myOffset = this.MyOffset;
-			byte* ptr = (byte*)Module1.malloc(myOffset);
+			byte* ptr = (byte*)NativeMethods.malloc(myOffset);
 			if (ptr == null)
 			{
 				return false;

@@ -136,7 +136,7 @@ namespace IOSystem
             // A handle of -1 backs the mapping with the paging file instead of a disk file. 4
             // requests read/write pages. The size is the low 32 bits, so a mapping is at most 4
             // GB.
-            MyHandle = Module1.CreateFileMappingW(-1, 0, 4, 0, Size, pNameChar);
+            MyHandle = NativeMethods.CreateFileMappingW(-1, 0, 4, 0, Size, pNameChar);
             Marshal.FreeHGlobal(pName);
 
             // This check must stay ahead of GetLastError. The error code is only meaningful when
@@ -145,7 +145,7 @@ namespace IOSystem
             // 183 is ERROR_ALREADY_EXISTS. The call then returns a handle to the mapping that
             // already exists. Create only succeeds for a new name, so the handle is closed and
             // false is returned; callers should use Open instead.
-            if (Module1.GetLastError() == 183)
+            if (NativeMethods.GetLastError() == 183)
             {
                 this.Close();
                 return false;
@@ -155,11 +155,11 @@ namespace IOSystem
             // On a read-only view, any Set call faults on the write.
             if (CanWrite == true)
             {
-                pMem = (byte*)Module1.MapViewOfFile(MyHandle, 983071, 0, 0, Size);
+                pMem = (byte*)NativeMethods.MapViewOfFile(MyHandle, 983071, 0, 0, Size);
             }
             else
             {
-                pMem = (byte*)Module1.MapViewOfFile(MyHandle, 4, 0, 0, Size);
+                pMem = (byte*)NativeMethods.MapViewOfFile(MyHandle, 4, 0, 0, Size);
             }
 
             // A failed view also releases the handle, so a false return never leaves a half-open
@@ -190,7 +190,7 @@ namespace IOSystem
             char* pNameChar = (char*)pName.ToPointer();
             // The mapping is always opened with full access, whatever CanWrite says. Only the view
             // below depends on CanWrite.
-            MyHandle = Module1.OpenFileMappingW(983071, 0, pNameChar);
+            MyHandle = NativeMethods.OpenFileMappingW(983071, 0, pNameChar);
             Marshal.FreeHGlobal(pName);
             if (MyHandle == null) { return false; }
 
@@ -198,11 +198,11 @@ namespace IOSystem
             {
                 // Size should not exceed the size the creator used. The bounds checks trust this
                 // value, not the real mapping size.
-                pMem = (byte*)Module1.MapViewOfFile(this.MyHandle, 983071, 0, 0, Size);
+                pMem = (byte*)NativeMethods.MapViewOfFile(this.MyHandle, 983071, 0, 0, Size);
             }
             else
             {
-                pMem = (byte*)Module1.MapViewOfFile(this.MyHandle, 4, 0, 0, Size);
+                pMem = (byte*)NativeMethods.MapViewOfFile(this.MyHandle, 4, 0, 0, Size);
             }
 
             // The handle is released when the view fails, just as in Create.
@@ -232,7 +232,7 @@ namespace IOSystem
 
                 if (pData != null)
                 {
-                    Module1.UnmapViewOfFile(pData);
+                    NativeMethods.UnmapViewOfFile(pData);
                     pMem = null;
                 }
 
@@ -243,7 +243,7 @@ namespace IOSystem
 
                 // The handle is cleared even when CloseHandle fails, so the object can always be
                 // reused for another Create or Open.
-                if (Module1.CloseHandle(MyHandle) != 0) { MyHandle = null; return true; }
+                if (NativeMethods.CloseHandle(MyHandle) != 0) { MyHandle = null; return true; }
                 MyHandle = null;
                 return false;
             }
@@ -786,11 +786,11 @@ namespace IOSystem
             char* pNameChar = (char*)pName.ToPointer();
             // The handle is opened only to test the name and is closed at once. The mapping can
             // disappear right after this returns true.
-            void* pMyHandle = Module1.OpenFileMappingW(983071, 0, pNameChar);
+            void* pMyHandle = NativeMethods.OpenFileMappingW(983071, 0, pNameChar);
             Marshal.FreeHGlobal(pName);
 
             if (pMyHandle == null) { return false; }
-            Module1.CloseHandle(pMyHandle);
+            NativeMethods.CloseHandle(pMyHandle);
 
             return true;
         }

@@ -37,7 +37,7 @@ namespace IOSystem
 			}
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(FilePath));
 			// GENERIC_READ | GENERIC_WRITE, no sharing, OPEN_EXISTING.
-			void* Handle = Module1.CreateFileW((char*)FieldPtr.ToPointer(), 0xC0000000, 0, null, 3, 128, null);
+			void* Handle = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 0xC0000000, 0, null, 3, 128, null);
 			Marshal.FreeHGlobal(FieldPtr);
 			if ((nint)Handle == -1)
 			{
@@ -45,7 +45,7 @@ namespace IOSystem
 			}
 			MyHandle = Handle;
 			long FileSize;
-			if (Module1.GetFileSizeEx(Handle, &FileSize) == 0)
+			if (NativeMethods.GetFileSizeEx(Handle, &FileSize) == 0)
 			{
 				Release();
 				return false;
@@ -59,14 +59,14 @@ namespace IOSystem
 		{
 			if (pBuffer != null)
 			{
-				Module1.free(pBuffer);
+				NativeMethods.free(pBuffer);
 				pBuffer = null;
 			}
 			if (BufferSize < 1)
 			{
 				return false;
 			}
-			pBuffer = (byte*)Module1.malloc((nuint)BufferSize);
+			pBuffer = (byte*)NativeMethods.malloc((nuint)BufferSize);
 			if (pBuffer == null)
 			{
 				return false;
@@ -99,7 +99,7 @@ namespace IOSystem
 				Count = (uint)(MySize - MyPosition);
 			}
 			uint Done;
-			if (Module1.SetFilePointerEx(MyHandle, MyPosition, null, 0) == 0 || Module1.ReadFile(MyHandle, pBuffer, Count, &Done, null) == 0 || Done != Count)
+			if (NativeMethods.SetFilePointerEx(MyHandle, MyPosition, null, 0) == 0 || NativeMethods.ReadFile(MyHandle, pBuffer, Count, &Done, null) == 0 || Done != Count)
 			{
 				return false;
 			}
@@ -108,7 +108,7 @@ namespace IOSystem
 				byte Value = (byte)MyRandom.Next(256);
 				pBuffer[i] = Value == pBuffer[i] ? (byte)~Value : Value;
 			}
-			if (Module1.SetFilePointerEx(MyHandle, MyPosition, null, 0) == 0 || Module1.WriteFile(MyHandle, pBuffer, Count, &Done, null) == 0 || Done != Count)
+			if (NativeMethods.SetFilePointerEx(MyHandle, MyPosition, null, 0) == 0 || NativeMethods.WriteFile(MyHandle, pBuffer, Count, &Done, null) == 0 || Done != Count)
 			{
 				return false;
 			}
@@ -132,8 +132,8 @@ namespace IOSystem
 				Release();
 				return false;
 			}
-			bool Value = Module1.FlushFileBuffers(MyHandle) != 0;
-			Value = Module1.CloseHandle(MyHandle) != 0 && Value;
+			bool Value = NativeMethods.FlushFileBuffers(MyHandle) != 0;
+			Value = NativeMethods.CloseHandle(MyHandle) != 0 && Value;
 			MyHandle = null;
 			Release();
 			return Value;
@@ -143,12 +143,12 @@ namespace IOSystem
 		{
 			if (MyHandle != null)
 			{
-				Module1.CloseHandle(MyHandle);
+				NativeMethods.CloseHandle(MyHandle);
 				MyHandle = null;
 			}
 			if (pBuffer != null)
 			{
-				Module1.free(pBuffer);
+				NativeMethods.free(pBuffer);
 				pBuffer = null;
 			}
 			MySize = 0;

@@ -30,7 +30,7 @@ namespace IOSystem
         {
             // MAX_PATH characters.
             char* Path = stackalloc char[260];
-            if (Module1.SHGetSpecialFolderPathW(null, Path, Folder, 0) == 0)
+            if (NativeMethods.SHGetSpecialFolderPathW(null, Path, Folder, 0) == 0)
             {
                 return null;
             }

@@ -17,7 +17,7 @@ namespace IOSystem
 				/// failing call, before any other native call can overwrite it. 112 is the Windows
 				/// code for a full disk.
 				/// </summary>
-				static public bool IsFullDisk { get { return Module1.GetLastError() == 112; } }
+				static public bool IsFullDisk { get { return NativeMethods.GetLastError() == 112; } }
 
 				private bool MyIsDirectory;
 				private IOSystemErrorType MyType;
@@ -195,7 +195,7 @@ namespace IOSystem
 						// The second argument gives the shutdown reason code passed to
 						// ExitWindowsEx. A nonzero result means the request was started, not that
 						// it has finished.
-						return (0) != Module1.ExitWindowsEx(f, 262145);
+						return (0) != NativeMethods.ExitWindowsEx(f, 262145);
 				}
 		};//class
 
@@ -224,7 +224,7 @@ namespace IOSystem
 				static public UInt64 FileToDateTimeReference { get { return MyFileTimeRef; } }
 				static public UInt64 DateTimeMax { get { return MyDateTimeMax; } }
 				static public DateTime FileDateTimeMin { get { return MyFileDateTimeMin; } }
-				static public Int64 MilliTicks { get { return ((Int64)Module1.GetTickCount64()); } }
+				static public Int64 MilliTicks { get { return ((Int64)NativeMethods.GetTickCount64()); } }
 
 				/// <summary>
 				/// Joins the two 32-bit halves: for example, High 1 and Low 5 give 4294967296 + 5 =

@@ -28,11 +28,11 @@ namespace IOSystem
         static unsafe IOVersionInfo()
         {
             int Wow64 = 0;
-            MyHas64BitWindows = IntPtr.Size == 8 || (Module1.IsWow64Process(Module1.GetCurrentProcess(), &Wow64) != 0 && Wow64 != 0);
+            MyHas64BitWindows = IntPtr.Size == 8 || (NativeMethods.IsWow64Process(NativeMethods.GetCurrentProcess(), &Wow64) != 0 && Wow64 != 0);
 
             _OSVERSIONINFOEXW Info = default(_OSVERSIONINFOEXW);
             Info.dwOSVersionInfoSize = (uint)sizeof(_OSVERSIONINFOEXW);
-            if (Module1.GetVersionExW(&Info) == 0) { return; }
+            if (NativeMethods.GetVersionExW(&Info) == 0) { return; }
 
             MyMajorVersion = Info.dwMajorVersion;
             MyMinorVersion = Info.dwMinorVersion;
@@ -55,7 +55,7 @@ namespace IOSystem
                 // 89 is SM_SERVERR2.
                 if (Workstation) { MyWindowVersion = IOVersionWindow.WinXP; }
                 else if ((MySuiteMask & 0x8000) != 0) { MyWindowVersion = IOVersionWindow.WinServerHome; }
-                else if (Module1.GetSystemMetrics(89) != 0) { MyWindowVersion = IOVersionWindow.WinServer2003R2; }
+                else if (NativeMethods.GetSystemMetrics(89) != 0) { MyWindowVersion = IOVersionWindow.WinServer2003R2; }
                 else { MyWindowVersion = IOVersionWindow.WinServer2003; }
             }
             else if (Version == 600) { MyWindowVersion = Workstation ? IOVersionWindow.WinVista : IOVersionWindow.WinServer2008; }

@@ -6,7 +6,7 @@ namespace IOSystem
 	/// <summary>
 	/// The Windows functions the library calls, in one place.
 	/// </summary>
-	internal static class Module1
+	internal static class NativeMethods
 	{
 		#region kernel32
 
