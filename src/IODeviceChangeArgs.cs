@@ -53,19 +53,16 @@ namespace IOSystem
 			{
 				// This exposes the raw header pointer, which is only valid while the message is
 				// being handled.
-				IntPtr result = new IntPtr((void*)pHDR);
-				return result;
+				return new IntPtr(pHDR);
 			}
 		}
 
 		public unsafe IODeviceChangeArgs(IntPtr WParam, IntPtr LParam)
 		{
 			MyType = (IODeviceChangeType)WParam.ToInt32();
-			void* ptr = LParam.ToPointer();
-			pHDR = (_DEV_BROADCAST_HDR*)ptr;
-			// The device type is the 32-bit field at byte offset 4 of the header; a null LParam
-			// gives Nothing, because some events carry no header.
-			MyDeviceType = ((ptr == null) ? IODeviceType.Nothing : ((IODeviceType)(*(uint*)((byte*)ptr + 4))));
+			pHDR = (_DEV_BROADCAST_HDR*)LParam.ToPointer();
+			// A null LParam gives Nothing, because some events carry no header.
+			MyDeviceType = (pHDR == null) ? IODeviceType.Nothing : (IODeviceType)pHDR->dbch_devicetype;
 		}
 
 		public unsafe uint GetVolumeMask()
@@ -74,20 +71,18 @@ namespace IOSystem
 			{
 				return 0u;
 			}
-			// For a volume, the unit mask sits at offset 12, after the three header fields; bit 0
-			// stands for drive A, so 0x4 means drive C.
-			return *(uint*)((byte*)pHDR + 12);
+			// For a volume, the unit mask follows the three header fields; bit 0 stands for
+			// drive A, so 0x4 means drive C.
+			return ((_DEV_BROADCAST_VOLUME*)pHDR)->dbcv_unitmask;
 		}
 
 		public unsafe IntPtr GetHandle()
 		{
 			if (MyDeviceType != IODeviceType.Handle)
 			{
-				IntPtr result = default(IntPtr);
-				return result;
+				return IntPtr.Zero;
 			}
-			IntPtr result2 = new IntPtr(((_DEV_BROADCAST_HANDLE*)pHDR)->dbch_handle);
-			return result2;
+			return new IntPtr(((_DEV_BROADCAST_HANDLE*)pHDR)->dbch_handle);
 		}
 
 		public IntPtr GetResult()
@@ -96,11 +91,9 @@ namespace IOSystem
 			// set.
 			if (MyDenyRemove)
 			{
-				IntPtr result = new IntPtr(1112363332);
-				return result;
+				return new IntPtr(1112363332);
 			}
-			IntPtr result2 = new IntPtr(1);
-			return result2;
+			return new IntPtr(1);
 		}
 	}
 }

@@ -17,17 +17,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				int result;
-				if (MyNotifyHandle != null)
-				{
-					result = 1;
-				}
-				else
-				{
-					int num = 0;
-					result = num;
-				}
-				return result != 0;
+				return MyNotifyHandle != null;
 			}
 		}
 
@@ -36,17 +26,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				int result;
-				if (MyDirectoryHandle != null)
-				{
-					result = 1;
-				}
-				else
-				{
-					int num = 0;
-					result = num;
-				}
-				return result != 0;
+				return MyDirectoryHandle != null;
 			}
 		}
 
@@ -139,38 +119,36 @@ namespace IOSystem
 			IntPtr FieldPtr = Marshal.StringToHGlobalUni(IODirectory.GetExtendedPath(DirectoryPath));
 			// GENERIC_READ, shared for read, write and delete, OPEN_EXISTING, and
 			// FILE_FLAG_BACKUP_SEMANTICS so that a directory can be opened.
-			void* ptr = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000u, 7u, null, 3u, 0x02000000u, null);
+			void* Handle = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 0x80000000u, 7u, null, 3u, 0x02000000u, null);
 			Marshal.FreeHGlobal(FieldPtr);
-			if ((nint)ptr == -1)
+			if ((nint)Handle == -1)
 			{
 				return false;
 			}
 			_DEV_BROADCAST_HANDLE filter = default(_DEV_BROADCAST_HANDLE);
 			filter.dbch_size = (uint)sizeof(_DEV_BROADCAST_HANDLE);
 			filter.dbch_devicetype = (uint)IODeviceType.Handle;
-			filter.dbch_handle = ptr;
+			filter.dbch_handle = Handle;
 			// 0 is DEVICE_NOTIFY_WINDOW_HANDLE.
-			void* ptr2 = NativeMethods.RegisterDeviceNotificationW(WindowsHandle.ToPointer(), &filter, 0u);
-			if (ptr2 == null)
+			void* NotifyHandle = NativeMethods.RegisterDeviceNotificationW(WindowsHandle.ToPointer(), &filter, 0u);
+			if (NotifyHandle == null)
 			{
-				NativeMethods.CloseHandle(ptr);
+				NativeMethods.CloseHandle(Handle);
 				return false;
 			}
-			MyDirectoryHandle = ptr;
-			MyNotifyHandle = ptr2;
-			MyEqualsHandle = new IntPtr(ptr);
+			MyDirectoryHandle = Handle;
+			MyNotifyHandle = NotifyHandle;
+			MyEqualsHandle = new IntPtr(Handle);
 			return true;
 		}
 
 		public static IODeviceNotification CreateNotify(IntPtr WindowsHandle, string DirectoryPath)
 		{
-			IODeviceNotification iODeviceNotification = new IODeviceNotification();
-			// Register is not shown here; a failed registration gives null, and the unreturned
-			// instance is never disposed.
-			if (iODeviceNotification.Register(WindowsHandle, DirectoryPath))
+			IODeviceNotification Notification = new IODeviceNotification();
+			// A failed registration gives null, and Register leaves nothing open then.
+			if (Notification.Register(WindowsHandle, DirectoryPath))
 			{
-				IODeviceNotification result = iODeviceNotification;
-				return result;
+				return Notification;
 			}
 			return null;
 		}
@@ -182,55 +160,49 @@ namespace IOSystem
 
 		public static unsafe IODeviceType GetNotifyType(IntPtr LParam)
 		{
-			_DEV_BROADCAST_HDR* ptr = (_DEV_BROADCAST_HDR*)LParam.ToPointer();
-			if (ptr == null)
+			_DEV_BROADCAST_HDR* Header = (_DEV_BROADCAST_HDR*)LParam.ToPointer();
+			if (Header == null)
 			{
 				return IODeviceType.Nothing;
 			}
-			// The device type is read at offset 4, the same as in IODeviceChangeArgs.
-			IODeviceType result = (IODeviceType)(*(uint*)((byte*)ptr + 4));
-			return result;
+			return (IODeviceType)Header->dbch_devicetype;
 		}
 
 		public static unsafe uint GetVolumeMask(IntPtr LParam)
 		{
-			_DEV_BROADCAST_VOLUME* ptr = (_DEV_BROADCAST_VOLUME*)LParam.ToPointer();
-			if (ptr == null)
+			_DEV_BROADCAST_VOLUME* Volume = (_DEV_BROADCAST_VOLUME*)LParam.ToPointer();
+			if (Volume == null)
 			{
 				return 0u;
 			}
-			// The type must be 2 (volume) before the unit mask at offset 12 is read; any other
-			// type gives 0.
-			if (*(uint*)((byte*)ptr + 4) != 2)
+			// The type must be Volume before the unit mask is read; any other type gives 0.
+			if (Volume->dbcv_devicetype != (uint)IODeviceType.Volume)
 			{
 				return 0u;
 			}
-			return *(uint*)((byte*)ptr + 12);
+			return Volume->dbcv_unitmask;
 		}
 
 		public static unsafe IntPtr GetHandle(IntPtr LParam)
 		{
-			_DEV_BROADCAST_HANDLE* ptr = (_DEV_BROADCAST_HANDLE*)LParam.ToPointer();
-			if (ptr == null)
+			_DEV_BROADCAST_HANDLE* Notice = (_DEV_BROADCAST_HANDLE*)LParam.ToPointer();
+			if (Notice == null)
 			{
-				IntPtr result = default(IntPtr);
-				return result;
+				return IntPtr.Zero;
 			}
-			// The type must be 6 (handle) before the handle field is read.
-			if (*(uint*)((byte*)ptr + 4) != 6)
+			// The type must be Handle before the handle field is read.
+			if (Notice->dbch_devicetype != (uint)IODeviceType.Handle)
 			{
-				IntPtr result2 = default(IntPtr);
-				return result2;
+				return IntPtr.Zero;
 			}
-			IntPtr result3 = new IntPtr(ptr->dbch_handle);
-			return result3;
+			return new IntPtr(Notice->dbch_handle);
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Both paths call Release, so dispose and finalize clean up the same way.
-			if (t)
+			if (disposing)
 			{
 				Release();
 				return;

@@ -23,8 +23,7 @@ namespace IOSystem
 		{
 			get
 			{
-				IntPtr result = new IntPtr(MyMemory);
-				return result;
+				return new IntPtr(MyMemory);
 			}
 		}
 
@@ -52,14 +51,13 @@ namespace IOSystem
 		{
 			// Flag 2 requests movable memory, so the block must be locked to get a usable pointer;
 			// the 4 bytes hold the count, which starts at 0.
-			void* ptr = NativeMethods.GlobalAlloc(2u, 4u);
-			MyMemory = ptr;
-			if (ptr != null)
+			MyMemory = NativeMethods.GlobalAlloc(2u, 4u);
+			if (MyMemory != null)
 			{
-				byte* ptr2 = (byte*)NativeMethods.GlobalLock(ptr);
-				pCount = (uint*)ptr2;
-				pMemory = ptr2 + 4;
-				*(int*)ptr2 = 0;
+				byte* pBlock = (byte*)NativeMethods.GlobalLock(MyMemory);
+				pCount = (uint*)pBlock;
+				pMemory = pBlock + 4;
+				*pCount = 0;
 				MyMemorySize = 4u;
 			}
 		}
@@ -74,21 +72,20 @@ namespace IOSystem
 			// The block is unlocked before the realloc so that movable memory can be moved; every
 			// pointer is then taken again from the new lock.
 			NativeMethods.GlobalUnlock(MyMemory);
-			void* ptr = NativeMethods.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
+			void* NewMemory = NativeMethods.GlobalReAlloc(MyMemory, MyMemorySize + Size, 0u);
 			// If the realloc fails, the old block stays in MyMemory, so Release still frees it,
 			// and pCount still points at it.
-			if (ptr == null)
+			if (NewMemory == null)
 			{
 				return false;
 			}
-			MyMemory = ptr;
-			byte* ptr2 = (byte*)NativeMethods.GlobalLock(ptr);
-			pCount = (uint*)ptr2;
-			uint myMemorySize = MyMemorySize;
+			MyMemory = NewMemory;
+			byte* pBlock = (byte*)NativeMethods.GlobalLock(NewMemory);
+			pCount = (uint*)pBlock;
 			// pMemory points at the start of the newly added Size bytes; for example, growing from
 			// 4 by 10 gives pMemory at offset 4 and a size of 14.
-			pMemory = ptr2 + myMemorySize;
-			MyMemorySize = myMemorySize + Size;
+			pMemory = pBlock + MyMemorySize;
+			MyMemorySize += Size;
 			return true;
 		}
 

@@ -25,17 +25,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				int result;
-				if (MyHandle != null)
-				{
-					result = 1;
-				}
-				else
-				{
-					int num = 0;
-					result = num;
-				}
-				return result != 0;
+				return MyHandle != null;
 			}
 		}
 
@@ -43,8 +33,7 @@ namespace IOSystem
 		{
 			get
 			{
-				IntPtr result = new IntPtr(MyHandle);
-				return result;
+				return new IntPtr(MyHandle);
 			}
 		}
 
@@ -121,26 +110,15 @@ namespace IOSystem
 			{
 				return false;
 			}
-			int result;
 			// Returns true only when FlushFileBuffers succeeds; with no handle it returns false
 			// without a call.
-			if (NativeMethods.FlushFileBuffers(MyHandle) != 0)
-			{
-				int num = 1;
-				result = num;
-			}
-			else
-			{
-				int num = 0;
-				result = num;
-			}
-			return result != 0;
+			return NativeMethods.FlushFileBuffers(MyHandle) != 0;
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
 				Close();
 				return;

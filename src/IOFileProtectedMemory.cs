@@ -25,17 +25,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				int result;
-				if (pMemory != null)
-				{
-					result = 1;
-				}
-				else
-				{
-					int num = 0;
-					result = num;
-				}
-				return result != 0;
+				return pMemory != null;
 			}
 		}
 
@@ -43,8 +33,7 @@ namespace IOSystem
 		{
 			get
 			{
-				IntPtr result = new IntPtr(pMemory);
-				return result;
+				return new IntPtr(pMemory);
 			}
 		}
 
@@ -74,14 +63,12 @@ namespace IOSystem
 			{
 				// Index and size both move to the clamped value, so the data can be read back from
 				// the end of the valid data.
-				uint myMemorySize = MyMemorySize;
-				uint num = value;
-				if (num > myMemorySize)
+				if (value > MyMemorySize)
 				{
-					num = myMemorySize;
+					value = MyMemorySize;
 				}
-				MyIndex = num;
-				MySize = num;
+				MyIndex = value;
+				MySize = value;
 			}
 		}
 
@@ -102,9 +89,8 @@ namespace IOSystem
 				MyError = IOFileProtectedError.MemoryNoAllocate;
 				return;
 			}
-			byte* ptr = (byte*)NativeMethods.malloc(MemorySize);
-			pMemory = ptr;
-			if (ptr == null)
+			pMemory = (byte*)NativeMethods.malloc(MemorySize);
+			if (pMemory == null)
 			{
 				MyError = IOFileProtectedError.MemoryNoAllocate;
 				return;
@@ -112,13 +98,12 @@ namespace IOSystem
 			MyMemorySize = MemorySize;
 			// Size is clamped to the capacity; for example, Size 50 with a capacity of 32 leaves
 			// both Index and Size at 32.
-			uint num = Size;
 			if (Size > MemorySize)
 			{
-				num = MemorySize;
+				Size = MemorySize;
 			}
-			MyIndex = num;
-			MySize = num;
+			MyIndex = Size;
+			MySize = Size;
 		}
 
 		public unsafe void Release()
@@ -136,25 +121,22 @@ namespace IOSystem
 
 		public void Reset(uint Index, uint Size)
 		{
-			uint myMemorySize = MyMemorySize;
-			uint num = Index;
 			// Both are clamped to the capacity and Index then to Size, so GetByte reaches its
 			// equality stop.
-			if (num > myMemorySize)
+			if (Index > MyMemorySize)
 			{
-				num = myMemorySize;
+				Index = MyMemorySize;
 			}
-			uint num2 = Size;
-			if (num2 > myMemorySize)
+			if (Size > MyMemorySize)
 			{
-				num2 = myMemorySize;
+				Size = MyMemorySize;
 			}
-			if (num > num2)
+			if (Index > Size)
 			{
-				num = num2;
+				Index = Size;
 			}
-			MyIndex = num;
-			MySize = num2;
+			MyIndex = Index;
+			MySize = Size;
 			MyError = IOFileProtectedError.Nothing;
 		}
 
@@ -168,14 +150,13 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool SetByte(byte Value)
 		{
-			uint mySize = MySize;
 			// The equality check works only because MySize never passes MyMemorySize.
-			if (mySize == MyMemorySize)
+			if (MySize == MyMemorySize)
 			{
 				MyError = IOFileProtectedError.MemorySize;
 				return false;
 			}
-			pMemory[mySize] = Value;
+			pMemory[MySize] = Value;
 			MySize += 1;
 			return true;
 		}
@@ -183,13 +164,12 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool SetSByte(sbyte Value)
 		{
-			uint mySize = MySize;
-			if (mySize == MyMemorySize)
+			if (MySize == MyMemorySize)
 			{
 				MyError = IOFileProtectedError.MemorySize;
 				return false;
 			}
-			pMemory[mySize] = (byte)Value;
+			pMemory[MySize] = (byte)Value;
 			MySize += 1;
 			return true;
 		}
@@ -197,7 +177,7 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool SetStringChar(string Value)
 		{
-			if (Value != null && !(Value == string.Empty))
+			if (Value != null && Value != string.Empty)
 			{
 				// One byte per char; each char keeps only its low 8 bits, so text longer than a
 				// byte per char is cut down.
@@ -206,16 +186,10 @@ namespace IOSystem
 					MyError = IOFileProtectedError.MemorySize;
 					return false;
 				}
-				int num = 0;
-				if (0 < Value.Length)
+				for (int i = 0; i < Value.Length; i++)
 				{
-					do
-					{
-						*(sbyte*)(pMemory + MySize) = unchecked((sbyte)Value[num]);
-						MySize += 1;
-						num++;
-					}
-					while (num < Value.Length);
+					pMemory[MySize] = (byte)Value[i];
+					MySize += 1;
 				}
 				return true;
 			}
@@ -225,18 +199,16 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool SetStringUnicode(string Value)
 		{
-			if (Value != null && !(Value == string.Empty))
+			if (Value != null && Value != string.Empty)
 			{
-				uint mySize = MySize;
 				// Two bytes per UTF-16 char; for example, 5 chars need 10 free bytes.
-				if ((uint)(Value.Length * 2 + (int)mySize) > MyMemorySize)
+				if ((uint)(Value.Length * 2 + (int)MySize) > MyMemorySize)
 				{
 					MyError = IOFileProtectedError.MemorySize;
 					return false;
 				}
-				IntPtr destination = new IntPtr(pMemory + mySize);
-				Marshal.Copy(Value.ToCharArray(0, Value.Length), 0, destination, Value.Length);
-				MySize = (uint)(Value.Length * 2) + MySize;
+				Marshal.Copy(Value.ToCharArray(), 0, new IntPtr(pMemory + MySize), Value.Length);
+				MySize += (uint)(Value.Length * 2);
 				return true;
 			}
 			return true;
@@ -244,30 +216,24 @@ namespace IOSystem
 
 		public unsafe byte GetByte()
 		{
-			uint myIndex = MyIndex;
 			// Reaching the end returns 0 and sets the error, so a 0 data byte is told apart only
 			// through Error.
-			if (myIndex == MySize)
+			if (MyIndex == MySize)
 			{
 				MyError = IOFileProtectedError.MemoryIndex;
 				return 0;
 			}
-			byte result = pMemory[myIndex];
-			MyIndex = myIndex + 1;
-			return result;
+			return pMemory[MyIndex++];
 		}
 
 		public unsafe sbyte GetSByte()
 		{
-			uint myIndex = MyIndex;
-			if (myIndex == MySize)
+			if (MyIndex == MySize)
 			{
 				MyError = IOFileProtectedError.MemoryIndex;
 				return 0;
 			}
-			sbyte result = unchecked((sbyte)pMemory[myIndex]);
-			MyIndex = myIndex + 1;
-			return result;
+			return (sbyte)pMemory[MyIndex++];
 		}
 
 		public unsafe string GetStringChar(uint Length)
@@ -308,30 +274,29 @@ namespace IOSystem
 
 		public static uint GetStringLength(string Value, ref bool UseChar)
 		{
-			if (Value != null && !(Value == string.Empty))
+			if (Value != null && Value != string.Empty)
 			{
-				int length = Value.Length;
-				for (int num = 0; num < length; num++)
+				for (int i = 0; i < Value.Length; i++)
 				{
 					// Any char above 0xFF forces Unicode, which makes the length twice the char
 					// count; "abc" gives 3 with UseChar set, and "aé€" gives 6.
-					if (Value[num] > 'ÿ')
+					if (Value[i] > 0xFF)
 					{
 						UseChar = false;
-						return (uint)(length * 2);
+						return (uint)(Value.Length * 2);
 					}
 				}
 				UseChar = true;
-				return (uint)length;
+				return (uint)Value.Length;
 			}
 			UseChar = true;
 			return 0u;
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (t)
+			if (disposing)
 			{
 				Release();
 				return;

@@ -47,8 +47,7 @@ namespace IOSystem
 			{
 				// Every Is* property tests a single flag, so several can be true for the same
 				// entry.
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.ReadOnly);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.ReadOnly);
 			}
 		}
 
@@ -57,8 +56,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Hidden);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Hidden);
 			}
 		}
 
@@ -67,8 +65,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.System);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.System);
 			}
 		}
 
@@ -77,8 +74,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Directory);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Directory);
 			}
 		}
 
@@ -87,8 +83,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Archive);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Archive);
 			}
 		}
 
@@ -97,8 +92,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Device);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Device);
 			}
 		}
 
@@ -107,8 +101,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Normal);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Normal);
 			}
 		}
 
@@ -117,8 +110,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Temporary);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Temporary);
 			}
 		}
 
@@ -127,8 +119,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.SparseFile);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.SparseFile);
 			}
 		}
 
@@ -137,8 +128,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.ReparsePoint);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.ReparsePoint);
 			}
 		}
 
@@ -147,8 +137,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Compressed);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Compressed);
 			}
 		}
 
@@ -157,8 +146,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Offline);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Offline);
 			}
 		}
 
@@ -167,8 +155,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.NotContentIndexed);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.NotContentIndexed);
 			}
 		}
 
@@ -177,8 +164,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Encrypted);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Encrypted);
 			}
 		}
 
@@ -187,8 +173,7 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				bool result = MyAttributes.HasFlag(IOSystemAttribute.Virtual);
-				return result;
+				return MyAttributes.HasFlag(IOSystemAttribute.Virtual);
 			}
 		}
 
@@ -210,8 +195,7 @@ namespace IOSystem
 			{
 				// Path is plain concatenation, so a directory path that was null or empty gives
 				// just the name.
-				string name = MyName;
-				return MyDirectoryPath + name;
+				return MyDirectoryPath + MyName;
 			}
 		}
 
@@ -264,7 +248,7 @@ namespace IOSystem
 		}
 
 		/// <summary>
-		/// UseTime is only stored here; the shown code never reads it.
+		/// UseTime is only stored here; nothing reads it.
 		/// </summary>
 		public IOFind([MarshalAs(UnmanagedType.U1)] bool UseTime, string DirectoryPath)
 		{
@@ -305,11 +289,11 @@ namespace IOSystem
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Both branches close the handle and drop the directory, so Dispose(false) behaves the
 			// same as Dispose(true).
-			if (t)
+			if (disposing)
 			{
 				if (MyHandle != null)
 				{
