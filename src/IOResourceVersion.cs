@@ -107,10 +107,9 @@ namespace IOSystem
 		{
 			if (disposing)
 			{
-				byte* ptr = this.pMemory;
-				if (ptr != null)
+				if (this.pMemory != null)
 				{
-					NativeMethods.free(ptr);
+					NativeMethods.free(this.pMemory);
 					this.pMemory = null;
 					this.pFixedMemory = null;
 				}
@@ -129,10 +128,9 @@ namespace IOSystem
 
 		private unsafe void DestroyMemory()
 		{
-			byte* ptr = this.pMemory;
-			if (ptr != null)
+			if (this.pMemory != null)
 			{
-				NativeMethods.free(ptr);
+				NativeMethods.free(this.pMemory);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -140,10 +138,9 @@ namespace IOSystem
 
 		private unsafe void FinalizeMemory()
 		{
-			byte* ptr = this.pMemory;
-			if (ptr != null)
+			if (this.pMemory != null)
 			{
-				NativeMethods.free(ptr);
+				NativeMethods.free(this.pMemory);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -155,24 +152,23 @@ namespace IOSystem
 			this.MyVersionVarLanguageList = new List<IOResourceVersionVarLanguage>();
 			// A 52-byte fixed block is allocated on its own; if malloc fails both pointers stay
 			// null and every property reading the fixed block must not be used.
-			void* ptr = NativeMethods.malloc(52u);
-			this.pMemory = (byte*)ptr;
-			if (ptr != null)
+			this.pMemory = (byte*)NativeMethods.malloc(52u);
+			if (this.pMemory != null)
 			{
-				this.pFixedMemory = (tagVS_FIXEDFILEINFO*)ptr;
-				*(int*)ptr = -17890115;
-				*(int*)((long)this.pFixedMemory + 4L) = 65536;
-				*(int*)((long)this.pFixedMemory + 8L) = 65536;
-				*(int*)((long)this.pFixedMemory + 12L) = 1;
-				*(int*)((long)this.pFixedMemory + 16L) = 65536;
-				*(int*)((long)this.pFixedMemory + 20L) = 1;
-				*(int*)((long)this.pFixedMemory + 24L) = 63;
-				*(int*)((long)this.pFixedMemory + 28L) = 0;
-				*(int*)((long)this.pFixedMemory + 32L) = 4;
-				*(int*)((long)this.pFixedMemory + 36L) = 0;
-				*(int*)((long)this.pFixedMemory + 40L) = 0;
-				*(int*)((long)this.pFixedMemory + 44L) = 0;
-				*(int*)((long)this.pFixedMemory + 48L) = 0;
+				this.pFixedMemory = (tagVS_FIXEDFILEINFO*)this.pMemory;
+				this.pFixedMemory->dwSignature = IOResourceVersion.FixedFileInfoSignature;
+				this.pFixedMemory->dwStrucVersion = 65536;
+				this.pFixedMemory->dwFileVersionMS = 65536;
+				this.pFixedMemory->dwFileVersionLS = 1;
+				this.pFixedMemory->dwProductVersionMS = 65536;
+				this.pFixedMemory->dwProductVersionLS = 1;
+				this.pFixedMemory->dwFileFlagsMask = 63;
+				this.pFixedMemory->dwFileFlags = 0;
+				this.pFixedMemory->dwFileOS = 4;
+				this.pFixedMemory->dwFileType = 0;
+				this.pFixedMemory->dwFileSubtype = 0;
+				this.pFixedMemory->dwFileDateMS = 0;
+				this.pFixedMemory->dwFileDateLS = 0;
 			}
 		}
 
@@ -186,7 +182,7 @@ namespace IOSystem
 			{
 				value = 65535;
 			}
-			*(short*)((int)Offset + (long)this.pFixedMemory + 2L) = (short)value;
+			*(ushort*)((byte*)this.pFixedMemory + Offset + 2) = (ushort)value;
 		}
 
 		private unsafe void SetLowWord(uint Offset, int value)
@@ -199,49 +195,47 @@ namespace IOSystem
 			{
 				value = 65535;
 			}
-			*(short*)((long)this.pFixedMemory + (long)((ulong)Offset)) = (short)value;
+			*(ushort*)((byte*)this.pFixedMemory + Offset) = (ushort)value;
 		}
 
 		private unsafe ushort GetHighWord(uint Offset)
 		{
-			return *(ushort*)((int)Offset + (long)this.pFixedMemory + 2L);
+			return *(ushort*)((byte*)this.pFixedMemory + Offset + 2);
 		}
 
 		private unsafe ushort GetLowWord(uint Offset)
 		{
-			return *(ushort*)((long)this.pFixedMemory + (long)((ulong)Offset));
+			return *(ushort*)((byte*)this.pFixedMemory + Offset);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool ReadHeader()
 		{
-			uint num = this.MyOffset;
+			uint Start = this.MyOffset;
 			// Each block header is three 16-bit fields (length, value length, type) before the
 			// key, so at least 6 bytes must remain.
-			uint num2 = num + 6u;
-			uint mySize = this.MySize;
-			if (num2 > mySize)
+			uint KeyOffset = Start + 6u;
+			if (KeyOffset > this.MySize)
 			{
 				return false;
 			}
-			byte* ptr = this.pMemory;
-			this.MyLength = *(ushort*)(ptr + (int)num);
-			this.MyValueLength = *(ushort*)(ptr + (int)num + 2);
-			this.MyType = *(ushort*)(ptr + (int)num + 4);
-			this.MyOffset = num2;
+			this.MyLength = *(ushort*)(this.pMemory + (int)Start);
+			this.MyValueLength = *(ushort*)(this.pMemory + (int)Start + 2);
+			this.MyType = *(ushort*)(this.pMemory + (int)Start + 4);
+			this.MyOffset = KeyOffset;
 			// Counts whole UTF-16 chars left after the 6-byte header; the cast to int and shift
 			// make an empty or odd remainder fail rather than read past MySize.
-			int num3 = (int)(mySize - num2) >> 1;
-			if (num3 <= 0)
+			int CharCount = (int)(this.MySize - KeyOffset) >> 1;
+			if (CharCount <= 0)
 			{
 				return false;
 			}
-			char* ptr2 = (char*)(ptr + (int)num2);
-			for (int i = 0; i < num3; i++)
+			char* pKey = (char*)(this.pMemory + (int)KeyOffset);
+			for (int i = 0; i < CharCount; i++)
 			{
-				if (ptr2[i] == '\0')
+				if (pKey[i] == '\0')
 				{
-					this.MyKey = new string(ptr2, 0, i);
+					this.MyKey = new string(pKey, 0, i);
 					// The key is UTF-16 with a terminator, so (i + 1) * 2 bytes; the sum is
 					// rounded up to the next multiple of 4 so the next field starts DWORD-aligned.
 					// Example: offset 6, key of 15 chars gives 6 + 32 = 38, rounded to 40.
@@ -255,17 +249,17 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool ReadValueString()
 		{
-			int num = (int)(this.MySize - this.MyOffset) >> 1;
-			if (num <= 0)
+			int CharCount = (int)(this.MySize - this.MyOffset) >> 1;
+			if (CharCount <= 0)
 			{
 				return false;
 			}
-			char* ptr = (char*)(this.pMemory + (int)this.MyOffset);
-			for (int i = 0; i < num; i++)
+			char* pValue = (char*)(this.pMemory + (int)this.MyOffset);
+			for (int i = 0; i < CharCount; i++)
 			{
-				if (ptr[i] == '\0')
+				if (pValue[i] == '\0')
 				{
-					this.MyValueString = new string(ptr, 0, i);
+					this.MyValueString = new string(pValue, 0, i);
 					// Same rounding as the key: terminator included, then aligned to 4 bytes.
 					this.MyOffset = (uint)((i + 1) * 2) + this.MyOffset + 3u >> 2 << 2;
 					return true;
@@ -305,7 +299,7 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool ReadStringLanguage()
 		{
-			uint num = this.MyOffset;
+			uint Start = this.MyOffset;
 			if (!this.ReadHeader())
 			{
 				return false;
@@ -317,8 +311,8 @@ namespace IOSystem
 				this.MyVersionLanguage = new IOResourceVersionLanguage(this.MyKey);
 				// The block end is the start offset plus the declared length, rounded up to 4;
 				// strings are read until that end and must land on it exactly.
-				num = num + (uint)this.MyLength + 3u >> 2 << 2;
-				while (this.MyOffset < num)
+				uint End = Start + this.MyLength + 3u >> 2 << 2;
+				while (this.MyOffset < End)
 				{
 					if (!this.ReadString())
 					{
@@ -326,7 +320,7 @@ namespace IOSystem
 					}
 				}
 				this.MyVersionLanguageList.Add(this.MyVersionLanguage);
-				return this.MyOffset == num;
+				return this.MyOffset == End;
 			}
 			return false;
 		}
@@ -334,37 +328,31 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool ReadVarLanguage()
 		{
-			uint num = this.MyOffset;
+			uint Start = this.MyOffset;
 			if (!this.ReadHeader())
 			{
 				return false;
 			}
-			if (this.MyKey == IOResourceVersion.VarLanguageKeyString && this.MyType == IOResourceVersion.VarLanguageType && this.MyValueLength == this.MyLength - (this.MyOffset - num))
+			if (this.MyKey == IOResourceVersion.VarLanguageKeyString && this.MyType == IOResourceVersion.VarLanguageType && this.MyValueLength == this.MyLength - (this.MyOffset - Start))
 			{
 				// Each entry in the translation value is a 32-bit number, so the loop steps 4
 				// bytes until the aligned block end.
-				num = num + (uint)this.MyLength + 3u >> 2 << 2;
+				uint End = Start + this.MyLength + 3u >> 2 << 2;
 				// Reject a declared length that runs past the loaded data before any 32-bit reads.
-				if (num > this.MySize)
+				if (End > this.MySize)
 				{
 					return false;
 				}
 				this.MyVersionVarLanguage = new IOResourceVersionVarLanguage();
-				uint myOffset = this.MyOffset;
-				uint* ptr = (uint*)(this.pMemory + (int)myOffset);
-				if (myOffset < num)
+				uint* pValue = (uint*)(this.pMemory + (int)this.MyOffset);
+				while (this.MyOffset < End)
 				{
-					do
-					{
-						uint num2 = *ptr;
-						this.MyVersionVarLanguage.AddItem(num2);
-						ptr++;
-						this.MyOffset += 4u;
-					}
-					while (this.MyOffset < num);
+					this.MyVersionVarLanguage.AddItem(*pValue);
+					pValue++;
+					this.MyOffset += 4u;
 				}
 				this.MyVersionVarLanguageList.Add(this.MyVersionVarLanguage);
-				return this.MyOffset == num;
+				return this.MyOffset == End;
 			}
 			return false;
 		}
@@ -397,7 +385,7 @@ namespace IOSystem
 			// at the padding after it when the last string ends unpadded.
 			while (this.MyOffset < this.MySize)
 			{
-				uint num = this.MyOffset;
+				uint Start = this.MyOffset;
 				if (!this.ReadHeader())
 				{
 					return false;
@@ -405,7 +393,7 @@ namespace IOSystem
 				if (this.MyKey == IOResourceVersion.StringFileInfoKeyString && this.MyType == IOResourceVersion.StringFileInfoType && this.MyValueLength == IOResourceVersion.StringFileInfoValueLength)
 				{
 					// A StringFileInfo block holds one string table per language.
-					num = num + (uint)this.MyLength + 3u >> 2 << 2;
+					uint End = Start + this.MyLength + 3u >> 2 << 2;
 					do
 					{
 						if (!this.ReadStringLanguage())
@@ -413,7 +401,7 @@ namespace IOSystem
 							return false;
 						}
 					}
-					while (this.MyOffset < num);
+					while (this.MyOffset < End);
 				}
 				else
 				{
@@ -436,19 +424,19 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool ReadFixedFileInfo()
 		{
-			uint num = this.MyOffset;
-			if (num + 52u > this.MySize)
+			uint Start = this.MyOffset;
+			if (Start + 52u > this.MySize)
 			{
 				return false;
 			}
-			tagVS_FIXEDFILEINFO* ptr = (tagVS_FIXEDFILEINFO*)(this.pMemory + (int)num);
-			if (ptr->dwSignature != IOResourceVersion.FixedFileInfoSignature)
+			tagVS_FIXEDFILEINFO* pFixed = (tagVS_FIXEDFILEINFO*)(this.pMemory + (int)Start);
+			if (pFixed->dwSignature != IOResourceVersion.FixedFileInfoSignature)
 			{
 				return false;
 			}
-			this.pFixedMemory = ptr;
-			this.MyFixedFileInfoOffset = num;
-			this.MyOffset = num + 52u + 3u >> 2 << 2;
+			this.pFixedMemory = pFixed;
+			this.MyFixedFileInfoOffset = Start;
+			this.MyOffset = Start + 52u + 3u >> 2 << 2;
 			return true;
 		}
 
@@ -458,17 +446,14 @@ namespace IOSystem
 			this.MyOffset += 6u;
 			// Key offset is 6 past the item start; KeySize is added and the result rounded up to 4
 			// to give where the value begins.
-			uint num = (this.MyOffset + (uint)Item.KeySize + 3u >> 2) * 4u;
-			this.MyOffset = num;
-			Item.OffsetValue = num;
-			uint num2 = this.MyOffset + (uint)Item.ValueSize;
-			this.MyOffset = num2;
+			this.MyOffset = (this.MyOffset + Item.KeySize + 3u >> 2) * 4u;
+			Item.OffsetValue = this.MyOffset;
+			this.MyOffset += Item.ValueSize;
 			// Length excludes the trailing padding; MyStringOffset keeps the unpadded end so the
 			// parent length can be computed from it.
-			Item.Length = (ushort)(num2 - Item.Offset);
-			uint num3 = this.MyOffset;
-			this.MyStringOffset = num3;
-			this.MyOffset = num3 + 3u >> 2 << 2;
+			Item.Length = (ushort)(this.MyOffset - Item.Offset);
+			this.MyStringOffset = this.MyOffset;
+			this.MyOffset = this.MyOffset + 3u >> 2 << 2;
 		}
 
 		private void OffsetStringLanguage(IOResourceVersionLanguage Item)
@@ -477,25 +462,16 @@ namespace IOSystem
 			// 27 is the 6-byte header plus the 8-char key and terminator (18 bytes) plus 3 for
 			// rounding, so a language block at 0 puts its first string at 24.
 			this.MyOffset = this.MyOffset + 27u >> 2 << 2;
-			List<IOResourceVersionString>.Enumerator enumerator = Item.StringList.GetEnumerator();
-			if (enumerator.MoveNext())
+			foreach (IOResourceVersionString Child in Item.StringList)
 			{
-				do
-				{
-					IOResourceVersionString current = enumerator.Current;
-					current.Offset = this.MyOffset;
-					this.MyOffset += 6u;
-					uint num = (this.MyOffset + (uint)current.KeySize + 3u >> 2) * 4u;
-					this.MyOffset = num;
-					current.OffsetValue = num;
-					uint num2 = this.MyOffset + (uint)current.ValueSize;
-					this.MyOffset = num2;
-					current.Length = (ushort)(num2 - current.Offset);
-					uint num3 = this.MyOffset;
-					this.MyStringOffset = num3;
-					this.MyOffset = num3 + 3u >> 2 << 2;
-				}
-				while (enumerator.MoveNext());
+				Child.Offset = this.MyOffset;
+				this.MyOffset += 6u;
+				this.MyOffset = (this.MyOffset + Child.KeySize + 3u >> 2) * 4u;
+				Child.OffsetValue = this.MyOffset;
+				this.MyOffset += Child.ValueSize;
+				Child.Length = (ushort)(this.MyOffset - Child.Offset);
+				this.MyStringOffset = this.MyOffset;
+				this.MyOffset = this.MyOffset + 3u >> 2 << 2;
 			}
 			// The parent length runs to the unpadded end of its last string; with no strings
 			// MyStringOffset keeps the value from an earlier item.
@@ -504,34 +480,21 @@ namespace IOSystem
 
 		private void OffsetStringFileInfo()
 		{
-			uint num = this.MyOffset;
-			this.MyStringFileInfoOffset = num;
+			this.MyStringFileInfoOffset = this.MyOffset;
 			// 39 is the 6-byte header plus the 30-byte key plus 3 for rounding, so a block at 0
 			// puts its first child at 36.
-			this.MyOffset = num + 39u >> 2 << 2;
-			List<IOResourceVersionLanguage>.Enumerator enumerator = this.MyVersionLanguageList.GetEnumerator();
-			if (enumerator.MoveNext())
+			this.MyOffset = this.MyOffset + 39u >> 2 << 2;
+			foreach (IOResourceVersionLanguage Language in this.MyVersionLanguageList)
 			{
-				do
+				Language.Offset = this.MyOffset;
+				this.MyOffset = this.MyOffset + 27u >> 2 << 2;
+				foreach (IOResourceVersionString Item in Language.StringList)
 				{
-					IOResourceVersionLanguage current = enumerator.Current;
-					current.Offset = this.MyOffset;
-					this.MyOffset = this.MyOffset + 27u >> 2 << 2;
-					List<IOResourceVersionString>.Enumerator enumerator2 = current.StringList.GetEnumerator();
-					if (enumerator2.MoveNext())
-					{
-						do
-						{
-							IOResourceVersionString current2 = enumerator2.Current;
-							this.OffsetString(current2);
-						}
-						while (enumerator2.MoveNext());
-					}
-					// Same unpadded-end rule as OffsetStringLanguage, which repeats this layout
-					// step.
-					current.Length = (ushort)(this.MyStringOffset - current.Offset);
+					this.OffsetString(Item);
 				}
-				while (enumerator.MoveNext());
+				// Same unpadded-end rule as OffsetStringLanguage, which repeats this layout
+				// step.
+				Language.Length = (ushort)(this.MyStringOffset - Language.Offset);
 			}
 			this.MyStringFileInfoLength = (ushort)(this.MyStringOffset - this.MyStringFileInfoOffset);
 		}
@@ -541,37 +504,26 @@ namespace IOSystem
 			Item.Offset = this.MyOffset;
 			// 33 is the 6-byte header plus the 24-byte key plus 3 for rounding, so values start 28
 			// bytes after an aligned item.
-			uint num = (this.MyOffset + 33u >> 2) * 4u;
-			this.MyOffset = num;
-			Item.OffsetValue = num;
+			this.MyOffset = (this.MyOffset + 33u >> 2) * 4u;
+			Item.OffsetValue = this.MyOffset;
 			// Each translation entry takes 4 bytes, so two entries add 8.
-			uint num2 = (uint)(Item.ItemList.Count * 4) + this.MyOffset;
-			this.MyOffset = num2;
-			Item.Length = (ushort)(num2 - Item.Offset);
+			this.MyOffset += (uint)(Item.ItemList.Count * 4);
+			Item.Length = (ushort)(this.MyOffset - Item.Offset);
 		}
 
 		private void OffsetVarFileInfo()
 		{
-			uint num = this.MyOffset;
-			this.MyVarFileInfoOffset = num;
+			this.MyVarFileInfoOffset = this.MyOffset;
 			// The VarFileInfo key is also 24 bytes, so its first child starts 28 bytes in when
 			// aligned.
-			this.MyOffset = num + 33u >> 2 << 2;
-			List<IOResourceVersionVarLanguage>.Enumerator enumerator = this.MyVersionVarLanguageList.GetEnumerator();
-			if (enumerator.MoveNext())
+			this.MyOffset = this.MyOffset + 33u >> 2 << 2;
+			foreach (IOResourceVersionVarLanguage Language in this.MyVersionVarLanguageList)
 			{
-				do
-				{
-					IOResourceVersionVarLanguage current = enumerator.Current;
-					current.Offset = this.MyOffset;
-					uint num2 = (this.MyOffset + 33u >> 2) * 4u;
-					this.MyOffset = num2;
-					current.OffsetValue = num2;
-					uint num3 = (uint)(current.ItemList.Count * 4) + this.MyOffset;
-					this.MyOffset = num3;
-					current.Length = (ushort)(num3 - current.Offset);
-				}
-				while (enumerator.MoveNext());
+				Language.Offset = this.MyOffset;
+				this.MyOffset = (this.MyOffset + 33u >> 2) * 4u;
+				Language.OffsetValue = this.MyOffset;
+				this.MyOffset += (uint)(Language.ItemList.Count * 4);
+				Language.Length = (ushort)(this.MyOffset - Language.Offset);
 			}
 			this.MyVarFileInfoLength = (ushort)(this.MyOffset - this.MyVarFileInfoOffset);
 		}
@@ -580,10 +532,9 @@ namespace IOSystem
 		{
 			// 41 is the 6-byte header plus the 32-byte key plus 3, so the 52-byte fixed block
 			// starts 40 bytes in when aligned.
-			uint num = (this.MyOffset + 41u >> 2) * 4u;
-			this.MyFixedFileInfoOffset = num;
+			this.MyFixedFileInfoOffset = (this.MyOffset + 41u >> 2) * 4u;
 			// 55 is the 52-byte fixed block plus 3 for rounding to the next child.
-			this.MyOffset = num + 55u >> 2 << 2;
+			this.MyOffset = this.MyFixedFileInfoOffset + 55u >> 2 << 2;
 			// Order matters: string tables are laid out before the translation list, and both
 			// advance MyOffset in turn.
 			this.OffsetStringFileInfo();
@@ -594,35 +545,23 @@ namespace IOSystem
 		{
 			// Only header fields and key characters are written; the terminator and padding are
 			// not, so they depend on the buffer already being zeroed.
-			byte* ptr = (byte*)((int)Offset + (long)pMem);
-			*(ushort*)ptr = Length;
-			*(ushort*)(ptr + 2L) = ValueLength;
-			*(ushort*)(ptr + 4L) = Type;
-			char* ptr2 = (char*)(ptr + 6L);
-			int i = 0;
-			if (0 < Key.Length)
+			byte* pHeader = pMem + Offset;
+			*(ushort*)pHeader = Length;
+			*(ushort*)(pHeader + 2) = ValueLength;
+			*(ushort*)(pHeader + 4) = Type;
+			char* pKey = (char*)(pHeader + 6);
+			for (int i = 0; i < Key.Length; i++)
 			{
-				do
-				{
-					ptr2[i] = Key[i];
-					i++;
-				}
-				while (i < Key.Length);
+				pKey[i] = Key[i];
 			}
 		}
 
 		private unsafe void WriteValue(byte* pMem, uint Offset, string Value)
 		{
-			char* ptr = (char*)((long)pMem + (long)((ulong)Offset));
-			int i = 0;
-			if (0 < Value.Length)
+			char* pValue = (char*)(pMem + Offset);
+			for (int i = 0; i < Value.Length; i++)
 			{
-				do
-				{
-					ptr[i] = Value[i];
-					i++;
-				}
-				while (i < Value.Length);
+				pValue[i] = Value[i];
 			}
 		}
 
@@ -630,89 +569,57 @@ namespace IOSystem
 		{
 			// The value length written counts the terminator, matching the check on reading.
 			this.WriteHeader(pMem, Item.Offset, Item.Length, (ushort)(Item.Value.Length + 1), IOResourceVersion.StringType, Item.Key);
-			string value = Item.Value;
-			char* ptr = (char*)(pMem + (long)((ulong)Item.OffsetValue));
-			int i = 0;
-			if (0 < value.Length)
+			string Value = Item.Value;
+			char* pValue = (char*)(pMem + Item.OffsetValue);
+			for (int i = 0; i < Value.Length; i++)
 			{
-				do
-				{
-					ptr[i] = value[i];
-					i++;
-				}
-				while (i < value.Length);
+				pValue[i] = Value[i];
 			}
 		}
 
 		private unsafe void WriteStringLanguage(byte* pMem, IOResourceVersionLanguage Item)
 		{
 			this.WriteHeader(pMem, Item.Offset, Item.Length, IOResourceVersion.LanguageValueLength, IOResourceVersion.LanguageType, Item.Key);
-			List<IOResourceVersionString>.Enumerator enumerator = Item.StringList.GetEnumerator();
-			if (enumerator.MoveNext())
+			foreach (IOResourceVersionString Child in Item.StringList)
 			{
-				do
-				{
-					IOResourceVersionString current = enumerator.Current;
-					this.WriteString(pMem, current);
-				}
-				while (enumerator.MoveNext());
+				this.WriteString(pMem, Child);
 			}
 		}
 
 		private unsafe void WriteStringFileInfo(byte* pMem)
 		{
 			this.WriteHeader(pMem, this.MyStringFileInfoOffset, this.MyStringFileInfoLength, IOResourceVersion.StringFileInfoValueLength, IOResourceVersion.StringFileInfoType, IOResourceVersion.StringFileInfoKeyString);
-			List<IOResourceVersionLanguage>.Enumerator enumerator = this.MyVersionLanguageList.GetEnumerator();
-			if (enumerator.MoveNext())
+			foreach (IOResourceVersionLanguage Language in this.MyVersionLanguageList)
 			{
-				do
-				{
-					IOResourceVersionLanguage current = enumerator.Current;
-					this.WriteStringLanguage(pMem, current);
-				}
-				while (enumerator.MoveNext());
+				this.WriteStringLanguage(pMem, Language);
 			}
 		}
 
 		private unsafe void WriteVarLanguage(byte* pMem, IOResourceVersionVarLanguage Item)
 		{
 			this.WriteHeader(pMem, Item.Offset, Item.Length, (ushort)(Item.ItemList.Count * IOResourceVersion.VarLanguageValueLength), IOResourceVersion.VarLanguageType, IOResourceVersion.VarLanguageKeyString);
-			uint* ptr = (uint*)((int)Item.OffsetValue + (long)pMem);
-			List<uint>.Enumerator enumerator = Item.ItemList.GetEnumerator();
-			if (enumerator.MoveNext())
+			uint* pValue = (uint*)(pMem + Item.OffsetValue);
+			foreach (uint Translation in Item.ItemList)
 			{
-				uint* ptr2 = ptr;
-				do
-				{
-					uint current = enumerator.Current;
-					*(int*)ptr2 = (int)current;
-					ptr2 = (uint*)((long)ptr2 + 4L);
-				}
-				while (enumerator.MoveNext());
+				*pValue = Translation;
+				pValue++;
 			}
 		}
 
 		private unsafe void WriteVarFileInfo(byte* pMem)
 		{
 			this.WriteHeader(pMem, this.MyVarFileInfoOffset, this.MyVarFileInfoLength, IOResourceVersion.VarFileInfoValueLength, IOResourceVersion.VarFileInfoType, IOResourceVersion.VarFileInfoKeyString);
-			List<IOResourceVersionVarLanguage>.Enumerator enumerator = this.MyVersionVarLanguageList.GetEnumerator();
-			if (enumerator.MoveNext())
+			foreach (IOResourceVersionVarLanguage Language in this.MyVersionVarLanguageList)
 			{
-				do
-				{
-					IOResourceVersionVarLanguage current = enumerator.Current;
-					this.WriteVarLanguage(pMem, current);
-				}
-				while (enumerator.MoveNext());
+				this.WriteVarLanguage(pMem, Language);
 			}
 		}
 
 		public unsafe void Release()
 		{
-			byte* ptr = this.pMemory;
-			if (ptr != null)
+			if (this.pMemory != null)
 			{
-				NativeMethods.free(ptr);
+				NativeMethods.free(this.pMemory);
 				this.pMemory = null;
 				this.pFixedMemory = null;
 			}
@@ -729,13 +636,13 @@ namespace IOSystem
 			this.MySize = 0u;
 			this.MyVersionLanguageList = new List<IOResourceVersionLanguage>();
 			this.MyVersionVarLanguageList = new List<IOResourceVersionVarLanguage>();
-			byte* ptr = (byte*)Memory.ToPointer();
-			if (ptr != null && MemorySize > 0)
+			byte* pSource = (byte*)Memory.ToPointer();
+			if (pSource != null && MemorySize > 0)
 			{
 				this.pMemory = (byte*)NativeMethods.malloc((uint)MemorySize);
 				if (this.pMemory != null)
 				{
-					Buffer.MemoryCopy(ptr, this.pMemory, MemorySize, MemorySize);
+					Buffer.MemoryCopy(pSource, this.pMemory, MemorySize, MemorySize);
 					this.MySize = (uint)MemorySize;
 					this.MyOffset = 0u;
 					if (this.ReadVersionInfo())
@@ -763,51 +670,51 @@ namespace IOSystem
 			}
 			this.MyOffset = 0u;
 			this.OffsetVersionInfo();
-			uint myOffset = this.MyOffset;
-			byte* ptr = (byte*)NativeMethods.malloc(myOffset);
-			if (ptr == null)
+			uint Size = this.MyOffset;
+			byte* pBlock = (byte*)NativeMethods.malloc(Size);
+			if (pBlock == null)
 			{
 				return false;
 			}
-			for (uint i = 0u; i < myOffset; i++)
+			for (uint i = 0u; i < Size; i++)
 			{
-				ptr[i] = 0;
+				pBlock[i] = 0;
 			}
-			this.WriteHeader(ptr, 0u, (ushort)myOffset, IOResourceVersion.ValueLength, IOResourceVersion.Type, IOResourceVersion.KeyString);
-			Buffer.MemoryCopy(this.pFixedMemory, ptr + this.MyFixedFileInfoOffset, 52, 52);
-			this.WriteStringFileInfo(ptr);
-			this.WriteVarFileInfo(ptr);
+			this.WriteHeader(pBlock, 0u, (ushort)Size, IOResourceVersion.ValueLength, IOResourceVersion.Type, IOResourceVersion.KeyString);
+			Buffer.MemoryCopy(this.pFixedMemory, pBlock + this.MyFixedFileInfoOffset, 52, 52);
+			this.WriteStringFileInfo(pBlock);
+			this.WriteVarFileInfo(pBlock);
 			this.Release();
-			this.pMemory = ptr;
-			this.pFixedMemory = (tagVS_FIXEDFILEINFO*)(ptr + this.MyFixedFileInfoOffset);
-			this.MySize = myOffset;
+			this.pMemory = pBlock;
+			this.pFixedMemory = (tagVS_FIXEDFILEINFO*)(pBlock + this.MyFixedFileInfoOffset);
+			this.MySize = Size;
 			return true;
 		}
 
 		public IOResourceVersionLanguage InstallLanguage(string Letter)
 		{
 			// An unknown or empty culture name gives 0, which is still installed as "000004b0".
-			int lCID = IOResourceVersion.GetLCID(Letter);
+			int LCID = IOResourceVersion.GetLCID(Letter);
 			// The key is the number in 4 hex digits followed by "04b0". An existing table with the
 			// same key is returned unchanged, so repeated calls add nothing.
-			string text = lCID.ToString("x4") + "04b0";
+			string Key = LCID.ToString("x4") + "04b0";
 			foreach (IOResourceVersionLanguage current in this.MyVersionLanguageList)
 			{
-				if (current.Key == text)
+				if (current.Key == Key)
 				{
 					return current;
 				}
 			}
-			IOResourceVersionLanguage iOResourceVersionLanguage = new IOResourceVersionLanguage(text);
+			IOResourceVersionLanguage Language = new IOResourceVersionLanguage(Key);
 			// Every new language is also added to the first translation list, created here when
 			// none exist.
 			if (this.MyVersionVarLanguageList.Count == 0)
 			{
 				this.MyVersionVarLanguageList.Add(new IOResourceVersionVarLanguage());
 			}
-			this.MyVersionVarLanguageList[0].AddLCID(lCID);
-			this.MyVersionLanguageList.Add(iOResourceVersionLanguage);
-			return iOResourceVersionLanguage;
+			this.MyVersionVarLanguageList[0].AddLCID(LCID);
+			this.MyVersionLanguageList.Add(Language);
+			return Language;
 		}
 
 		public IOResourceVersionLanguage InstallLanguage(int LCID)
@@ -817,35 +724,33 @@ namespace IOSystem
 			{
 				return null;
 			}
-			string text = LCID.ToString("x4") + "04b0";
+			string Key = LCID.ToString("x4") + "04b0";
 			foreach (IOResourceVersionLanguage current in this.MyVersionLanguageList)
 			{
-				if (current.Key == text)
+				if (current.Key == Key)
 				{
 					return current;
 				}
 			}
-			IOResourceVersionLanguage iOResourceVersionLanguage = new IOResourceVersionLanguage(text);
+			IOResourceVersionLanguage Language = new IOResourceVersionLanguage(Key);
 			if (this.MyVersionVarLanguageList.Count == 0)
 			{
 				this.MyVersionVarLanguageList.Add(new IOResourceVersionVarLanguage());
 			}
 			this.MyVersionVarLanguageList[0].AddLCID(LCID);
-			this.MyVersionLanguageList.Add(iOResourceVersionLanguage);
-			return iOResourceVersionLanguage;
+			this.MyVersionLanguageList.Add(Language);
+			return Language;
 		}
 
 		public static int GetLCID(string Letter)
 		{
-			CultureInfo cultureInfo = null;
 			int result = 0;
 			// Both null and empty return 0; any lookup failure is swallowed and also returns 0.
-			if (Letter != null && !(Letter == string.Empty))
+			if (Letter != null && Letter != string.Empty)
 			{
 				try
 				{
-					cultureInfo = CultureInfo.GetCultureInfo(Letter);
-					result = cultureInfo.LCID;
+					result = CultureInfo.GetCultureInfo(Letter).LCID;
 				}
 				catch (Exception)
 				{
@@ -859,19 +764,9 @@ namespace IOSystem
 			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
-				byte* ptr = this.pMemory;
-				bool result;
-				if (ptr == null)
-				{
-					result = false;
-				}
-				else
-				{
-					// When pMemory and pFixedMemory are the same address, only the 52-byte default
-					// fixed block from Install is held, not a loaded raw block.
-					result = ptr != (byte*)this.pFixedMemory;
-				}
-				return result;
+				// When pMemory and pFixedMemory are the same address, only the 52-byte default
+				// fixed block from Install is held, not a loaded raw block.
+				return this.pMemory != null && this.pMemory != (byte*)this.pFixedMemory;
 			}
 		}
 
@@ -888,17 +783,11 @@ namespace IOSystem
 		{
 			get
 			{
-				byte* ptr = this.pMemory;
-				IntPtr result;
-				if (ptr != null && ptr != (byte*)this.pFixedMemory)
+				if (this.pMemory != null && this.pMemory != (byte*)this.pFixedMemory)
 				{
-					result = new IntPtr((void*)ptr);
+					return new IntPtr(this.pMemory);
 				}
-				else
-				{
-					result = IntPtr.Zero;
-				}
-				return result;
+				return IntPtr.Zero;
 			}
 		}
 
@@ -914,7 +803,7 @@ namespace IOSystem
 		{
 			get
 			{
-				return (uint)(*(int*)this.pFixedMemory);
+				return this.pFixedMemory->dwSignature;
 			}
 		}
 
@@ -924,7 +813,7 @@ namespace IOSystem
 			{
 				// The fixed block stores each version pair as a 32-bit value with the major number
 				// in the high 16 bits, so major reads come from offset + 2.
-				return *(ushort*)((long)this.pFixedMemory + 6L);
+				return *(ushort*)((byte*)this.pFixedMemory + 6);
 			}
 		}
 
@@ -932,7 +821,7 @@ namespace IOSystem
 		{
 			get
 			{
-				return (int)(*(ushort*)((long)this.pFixedMemory + 4L));
+				return *(ushort*)((byte*)this.pFixedMemory + 4);
 			}
 		}
 
@@ -940,22 +829,21 @@ namespace IOSystem
 		{
 			get
 			{
-				return *(ushort*)((long)this.pFixedMemory + 10L);
+				return *(ushort*)((byte*)this.pFixedMemory + 10);
 			}
 			set
 			{
 				// Values outside 0..65535 are clamped rather than wrapped, so 70000 is stored as
 				// 65535.
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 10L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 10) = (ushort)value;
 			}
 		}
 
@@ -963,20 +851,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return (int)(*(ushort*)((long)this.pFixedMemory + 8L));
+				return *(ushort*)((byte*)this.pFixedMemory + 8);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 8L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 8) = (ushort)value;
 			}
 		}
 
@@ -984,20 +871,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return *(ushort*)((long)this.pFixedMemory + 14L);
+				return *(ushort*)((byte*)this.pFixedMemory + 14);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 14L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 14) = (ushort)value;
 			}
 		}
 
@@ -1005,20 +891,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return (int)(*(ushort*)((long)this.pFixedMemory + 12L));
+				return *(ushort*)((byte*)this.pFixedMemory + 12);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 12L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 12) = (ushort)value;
 			}
 		}
 
@@ -1026,20 +911,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return *(ushort*)((long)this.pFixedMemory + 18L);
+				return *(ushort*)((byte*)this.pFixedMemory + 18);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 18L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 18) = (ushort)value;
 			}
 		}
 
@@ -1047,20 +931,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return (int)(*(ushort*)((long)this.pFixedMemory + 16L));
+				return *(ushort*)((byte*)this.pFixedMemory + 16);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 16L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 16) = (ushort)value;
 			}
 		}
 
@@ -1068,20 +951,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return *(ushort*)((long)this.pFixedMemory + 22L);
+				return *(ushort*)((byte*)this.pFixedMemory + 22);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 22L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 22) = (ushort)value;
 			}
 		}
 
@@ -1089,20 +971,19 @@ namespace IOSystem
 		{
 			get
 			{
-				return (int)(*(ushort*)((long)this.pFixedMemory + 20L));
+				return *(ushort*)((byte*)this.pFixedMemory + 20);
 			}
 			set
 			{
-				int num = value;
 				if (value < 0)
 				{
-					num = 0;
+					value = 0;
 				}
 				else if (value > 65535)
 				{
-					num = 65535;
+					value = 65535;
 				}
-				*(short*)((long)this.pFixedMemory + 20L) = (short)num;
+				*(ushort*)((byte*)this.pFixedMemory + 20) = (ushort)value;
 			}
 		}
 
@@ -1110,7 +991,7 @@ namespace IOSystem
 		{
 			get
 			{
-				return (IOResourceVersionFileFlags)(*(int*)((long)this.pFixedMemory + 24L));
+				return (IOResourceVersionFileFlags)this.pFixedMemory->dwFileFlagsMask;
 			}
 		}
 
@@ -1118,14 +999,13 @@ namespace IOSystem
 		{
 			get
 			{
-				tagVS_FIXEDFILEINFO* ptr = this.pFixedMemory;
 				// The reported flags are masked by FileFlagsMask, so bits outside the mask are
 				// stored by the setter but never read back.
-				return (IOResourceVersionFileFlags)(*(int*)((long)ptr + 28L) & *(int*)((long)ptr + 24L));
+				return (IOResourceVersionFileFlags)(this.pFixedMemory->dwFileFlags & this.pFixedMemory->dwFileFlagsMask);
 			}
 			set
 			{
-				*(int*)((long)this.pFixedMemory + 28L) = (int)value;
+				this.pFixedMemory->dwFileFlags = (uint)value;
 			}
 		}
 
@@ -1133,11 +1013,11 @@ namespace IOSystem
 		{
 			get
 			{
-				return (IOResourceVersionFileOS)(*(int*)((long)this.pFixedMemory + 32L));
+				return (IOResourceVersionFileOS)this.pFixedMemory->dwFileOS;
 			}
 			set
 			{
-				*(int*)((long)this.pFixedMemory + 32L) = (int)value;
+				this.pFixedMemory->dwFileOS = (uint)value;
 			}
 		}
 
@@ -1145,7 +1025,7 @@ namespace IOSystem
 		{
 			get
 			{
-				return (IOResourceVersionDriver)(*(int*)((long)this.pFixedMemory + 40L));
+				return (IOResourceVersionDriver)this.pFixedMemory->dwFileSubtype;
 			}
 		}
 
