@@ -142,26 +142,20 @@ namespace IOSystem
 				/// </summary>
 				public override String ToString()
 				{
-						IOSystemAction action = this.MyAction;
-						IOSystemErrorType type = this.MyType;
-						bool isDirectory = this.MyIsDirectory;
-						String s = isDirectory + ", " + type.ToString() + ", " + action.ToString();
+						String s = this.MyIsDirectory + ", " + this.MyType.ToString() + ", " + this.MyAction.ToString();
 
 
 						if (this.MyName != null)
 						{
-								Object name = this.MyName;
-								s = s + ", " + name;
+								s = s + ", " + this.MyName;
 						}
 						if (this.MySource != null)
 						{
-								Object source = this.MySource;
-								s = s + ", " + source;
+								s = s + ", " + this.MySource;
 						}
 						if (this.MyDestination != null)
 						{
-								Object destination = this.MyDestination;
-								s = s + ", " + destination.ToString();
+								s = s + ", " + this.MyDestination.ToString();
 						}
 						return s;
 				}
@@ -259,15 +253,14 @@ namespace IOSystem
 				}
 
 				/// <summary>
-				/// A FILETIME holds the low 32 bits at byte 0 and the high 32 bits at byte 4.
-				/// Reading them as raw words avoids reinterpreting the whole struct as one 64-bit
-				/// value.
+				/// A FILETIME holds the low 32 bits first and the high 32 bits after them. Reading
+				/// the two halves avoids reinterpreting the whole struct as one 64-bit value.
 				/// </summary>
 				internal static unsafe DateTime FileToDateTimeInternal(_FILETIME* pFileTime)
 				{
 						UInt64 ticks = MyFileTimeRef;
-						ticks += *((UInt32*)(((byte*)pFileTime) + 4)) * ((UInt64)4294967296);
-						ticks += *((UInt32*)(((byte*)pFileTime)));
+						ticks += pFileTime->dwHighDateTime * ((UInt64)4294967296);
+						ticks += pFileTime->dwLowDateTime;
 
 						if (ticks > MyDateTimeMax) return DateTime.MaxValue;
 
@@ -415,17 +408,14 @@ namespace IOSystem
 						this.MyLastWriteTime = LastWriteTime;
 						if (Directory != null && Name != null)
 						{
-								String directory = Directory;
-								String path = directory + Name;
-								this.MyPath = path;
+								this.MyPath = Directory + Name;
 						}
 				}
 
 				/// <summary>
-				/// Reads fields straight from the WIN32_FIND_DATAW layout: attributes at offset 0,
-				/// then creation, last access and last write FILETIMEs at offsets 4, 12 and 20,
-				/// then the size high word at 28 and low word at 32. If Name or Directory is null,
-				/// or Data is null, the times, size and attributes keep their defaults.
+				/// Reads the attributes, the three FILETIMEs and the two size words straight from the
+				/// WIN32_FIND_DATAW. If Name or Directory is null, or Data is null, the times, size and
+				/// attributes keep their defaults.
 				/// </summary>
 				internal unsafe IOSystemEntry(string Name, string Directory, _WIN32_FIND_DATAW* Data)
 				{
@@ -440,26 +430,19 @@ namespace IOSystem
 						if (Data == null)
 								return;
 
-						this.MyCreationTime = IOTime.FileToDateTimeInternal((_FILETIME*)((byte*)Data + 4));
-						this.MyLastAccessTime = IOTime.FileToDateTimeInternal((_FILETIME*)((byte*)Data + 12));
-						this.MyLastWriteTime = IOTime.FileToDateTimeInternal((_FILETIME*)((byte*)Data + 20));
+						this.MyCreationTime = IOTime.FileToDateTimeInternal(&Data->ftCreationTime);
+						this.MyLastAccessTime = IOTime.FileToDateTimeInternal(&Data->ftLastAccessTime);
+						this.MyLastWriteTime = IOTime.FileToDateTimeInternal(&Data->ftLastWriteTime);
 						// Size = high * 2^32 + low. For example, high 1 and low 10 give
 						// 4294967306.
-						this.MySize = *((UInt32*)(((byte*)Data) + 28)) * ((long)4294967296) + *((UInt32*)(((byte*)Data) + 32));
-						this.MyAttributes = (IOSystemAttribute)(*((UInt32*)(((byte*)Data))));
+						this.MySize = Data->nFileSizeHigh * ((long)4294967296) + Data->nFileSizeLow;
+						this.MyAttributes = (IOSystemAttribute)Data->dwFileAttributes;
 				}
 
 				public override String ToString()
 				{
-						System.DateTime lastWrite = this.MyLastWriteTime;
-						System.DateTime lastAccess = this.MyLastAccessTime;
-						System.DateTime creation = this.MyCreationTime;
-						IOSystemAttribute attributes = this.MyAttributes;
-						long size = this.MySize;
-						String name = this.MyName;
 						String separator = ", ";
-						String text = name + separator + size + separator + attributes.ToString() + separator + creation + separator + lastAccess + separator + lastWrite;
-						return text;
+						return this.MyName + separator + this.MySize + separator + this.MyAttributes.ToString() + separator + this.MyCreationTime + separator + this.MyLastAccessTime + separator + this.MyLastWriteTime;
 				}
 		};//class
 
