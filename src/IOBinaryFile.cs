@@ -56,11 +56,10 @@ namespace IOSystem
 				Delete();
 				return;
 			}
-			void* arg_2C_0 = MyHandle;
-			if (arg_2C_0 != null)
+			if (MyHandle != null)
 			{
-				NativeMethods.CloseHandle(arg_2C_0);
-				MyHandle = (void*)0;
+				NativeMethods.CloseHandle(MyHandle);
+				MyHandle = null;
 				MySize = 0L;
 			}
 		}
@@ -70,32 +69,30 @@ namespace IOSystem
 		{
 			// Any handle still open is closed without deleting its file, even if that file was
 			// made by an earlier Create.
-			void* arg_2C_0 = MyHandle;
-			if (arg_2C_0 != null)
+			if (MyHandle != null)
 			{
-				NativeMethods.CloseHandle(arg_2C_0);
-				MyHandle = (void*)0;
+				NativeMethods.CloseHandle(MyHandle);
+				MyHandle = null;
 				MySize = 0L;
 			}
 			MyUseCreate = true;
 			MyPath = string.Empty;
-			bool result;
-			if (FilePath != null && !(FilePath == string.Empty))
+			if (FilePath != null && FilePath != string.Empty)
 			{
 				string extendedPath = IODirectory.GetExtendedPath(FilePath);
 				MyPath = extendedPath;
-				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
+				IntPtr FieldPtr = Marshal.StringToHGlobalUni(extendedPath);
 				// CREATE_ALWAYS truncates any existing file at this path. Share mode 3 lets other
 				// handles read and write while this handle is open.
-				void* value = (void*)NativeMethods.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
-				Marshal.FreeHGlobal(arg_69_0);
+				void* Handle = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
+				Marshal.FreeHGlobal(FieldPtr);
 				// CreateFileW signals failure with INVALID_HANDLE_VALUE (-1), not null. In that
 				// case MyHandle stays null, but MyPath already holds the new path.
-				if ((nint)value == (nint)(-1))
+				if ((nint)Handle == -1)
 				{
 					return false;
 				}
-				MyHandle = value;
+				MyHandle = Handle;
 				MySize = Size;
 				// Extending the file is done by moving the file pointer to Size and then cutting
 				// the file there with SetEndOfFile, so the order matters. If SetPosition fails,
@@ -104,7 +101,7 @@ namespace IOSystem
 				{
 					return false;
 				}
-				if (NativeMethods.SetEndOfFile(value) == 0)
+				if (NativeMethods.SetEndOfFile(Handle) == 0)
 				{
 					// A file that cannot be sized is closed and removed, so a failed Create leaves
 					// no partial file on disk.
@@ -115,44 +112,40 @@ namespace IOSystem
 			}
 			else
 			{
-				result = false;
+				return false;
 			}
-			return result;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Create(string FilePath)
 		{
-			void* arg_2C_0 = MyHandle;
-			if (arg_2C_0 != null)
+			if (MyHandle != null)
 			{
-				NativeMethods.CloseHandle(arg_2C_0);
-				MyHandle = (void*)0;
+				NativeMethods.CloseHandle(MyHandle);
+				MyHandle = null;
 				MySize = 0L;
 			}
 			MyUseCreate = true;
 			MyPath = string.Empty;
-			bool result;
-			if (FilePath != null && !(FilePath == string.Empty))
+			if (FilePath != null && FilePath != string.Empty)
 			{
 				string extendedPath = IODirectory.GetExtendedPath(FilePath);
 				MyPath = extendedPath;
-				IntPtr arg_69_0 = Marshal.StringToHGlobalUni(extendedPath);
-				void* value = (void*)NativeMethods.CreateFileW((char*)arg_69_0.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
-				Marshal.FreeHGlobal(arg_69_0);
-				if ((nint)value == (nint)(-1))
+				IntPtr FieldPtr = Marshal.StringToHGlobalUni(extendedPath);
+				void* Handle = NativeMethods.CreateFileW((char*)FieldPtr.ToPointer(), 3221225472u, 3u, null, 2u, 128u, null);
+				Marshal.FreeHGlobal(FieldPtr);
+				if ((nint)Handle == -1)
 				{
 					return false;
 				}
-				MyHandle = value;
+				MyHandle = Handle;
 				MySize = 0L;
 				return true;
 			}
 			else
 			{
-				result = false;
+				return false;
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -161,24 +154,21 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool SetPosition(long Position)
 		{
-			void* arg_0C_0 = MyHandle;
-			return arg_0C_0 != null && NativeMethods.SetFilePointerEx(arg_0C_0, Position, null, 0u) != 0;
+			return MyHandle != null && NativeMethods.SetFilePointerEx(MyHandle, Position, null, 0u) != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool FlushBuffer()
 		{
-			void* arg_0C_0 = MyHandle;
-			return arg_0C_0 != null && NativeMethods.FlushFileBuffers(arg_0C_0) != 0;
+			return MyHandle != null && NativeMethods.FlushFileBuffers(MyHandle) != 0;
 		}
 
 		public unsafe void Close()
 		{
-			void* arg_53_0 = MyHandle;
-			if (arg_53_0 != null)
+			if (MyHandle != null)
 			{
-				NativeMethods.CloseHandle(arg_53_0);
-				MyHandle = (void*)0;
+				NativeMethods.CloseHandle(MyHandle);
+				MyHandle = null;
 				MySize = 0L;
 			}
 		}
@@ -186,32 +176,29 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool Delete()
 		{
-			void* arg_0C_0 = MyHandle;
-			bool result;
 			// With no open handle there is nothing to delete, so this returns false even if a file
 			// exists at MyPath.
-			if (arg_0C_0 == null)
+			if (MyHandle == null)
 			{
-				result = false;
+				return false;
 			}
 			else
 			{
-				NativeMethods.CloseHandle(arg_0C_0);
-				MyHandle = (void*)0;
+				NativeMethods.CloseHandle(MyHandle);
+				MyHandle = null;
 				MySize = 0L;
-				IntPtr intPtr = Marshal.StringToHGlobalUni(MyPath);
-				if (NativeMethods.DeleteFileW((char*)intPtr.ToPointer()) != 0)
+				IntPtr FieldPtr = Marshal.StringToHGlobalUni(MyPath);
+				if (NativeMethods.DeleteFileW((char*)FieldPtr.ToPointer()) != 0)
 				{
-					Marshal.FreeHGlobal(intPtr);
-					result = true;
+					Marshal.FreeHGlobal(FieldPtr);
+					return true;
 				}
 				else
 				{
-					Marshal.FreeHGlobal(intPtr);
-					result = false;
+					Marshal.FreeHGlobal(FieldPtr);
+					return false;
 				}
 			}
-			return result;
 		}
 
 		[HandleProcessCorruptedStateExceptions]

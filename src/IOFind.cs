@@ -254,7 +254,7 @@ namespace IOSystem
 		{
 			MyUseTime = UseTime;
 			// A null or empty directory is left null, which makes Path return the bare name.
-			if (DirectoryPath != null && !(DirectoryPath == string.Empty))
+			if (DirectoryPath != null && DirectoryPath != string.Empty)
 			{
 				// A trailing backslash is added once so that Path can append the name directly;
 				// "C:\\Temp" becomes "C:\\Temp\\".

@@ -271,29 +271,27 @@ namespace IOSystem
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool ReadString()
 		{
-			bool result;
 			if (!this.ReadHeader())
 			{
-				result = false;
+				return false;
 			}
 			else if (this.MyType != IOResourceVersion.StringType)
 			{
-				result = false;
+				return false;
 			}
 			else if (!this.ReadValueString())
 			{
-				result = false;
+				return false;
 			}
 			else if (this.MyValueLength != (ushort)(this.MyValueString.Length + 1))
 			{
-				result = false;
+				return false;
 			}
 			else
 			{
 				this.MyVersionLanguage.AddItem(this.MyKey, this.MyValueString);
-				result = true;
+				return true;
 			}
-			return result;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
