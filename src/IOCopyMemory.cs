@@ -42,20 +42,9 @@ namespace IOSystem
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool value;
-
                 // Reading is allowed only while there is room for another job and the running
                 // offset has not reached the end of the buffer.
-                if (MyCount != MyMaxCount && MyOffset != MyMemSize)
-                {
-                    value = true;
-                }
-                else
-                {
-                    value = false;
-                }
-
-                return value;
+                return MyCount != MyMaxCount && MyOffset != MyMemSize;
             }
         }
 
@@ -64,19 +53,8 @@ namespace IOSystem
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                bool value;
-
                 // Writing is allowed while at least one job is queued.
-                if (MyCount != 0)
-                {
-                    value = true;
-                }
-                else
-                {
-                    value = false;
-                }
-
-                return value;
+                return MyCount != 0;
             }
         }
 
@@ -315,14 +293,13 @@ namespace IOSystem
                 return false;
             }
 
-            String[] temp1 = MyNameArray;
-            MyName = temp1[id];
+            MyName = MyNameArray[id];
             MySource = MySourceArray[id];
             MyDestination = MyDestArray[id];
             MyOffset = MyOffsetArray[id];
             MySize = MySizeArray[id];
 
-            temp1[id] = null;
+            MyNameArray[id] = null;
             MySourceArray[id] = null;
             MyDestArray[id] = null;
 
